@@ -1,0 +1,14 @@
+using Microsoft.SharePoint;
+using Jaldevex.ParentSelectorCommon;
+
+using WebUtility = Microsoft.SharePoint.Utilities.SPUtility;
+
+namespace Jaldevex.ParentSelector
+{
+	/// <summary>
+	/// Multi-value parent selection uses the shared multiple-lookup control unchanged.
+	/// </summary>
+	public class ParentMultipleSelectorFieldControl : CommonMultipleLookupFieldControl
+	{
+	}
+}
