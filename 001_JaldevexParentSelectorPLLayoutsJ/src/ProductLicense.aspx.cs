@@ -12,8 +12,6 @@ using System.Data.SqlClient;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebPartPages;
 using System.Security.Cryptography;
 using System.Text;
 using System.Net.Mail;

@@ -1,0 +1,49 @@
+// Stand-in for SharePoint's request context (Microsoft.SharePoint.SPContext), not the real
+// product: the site collection comes from the request's path; requests under /_admin/ belong to
+// Central Administration.
+using System;
+using System.Web;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint
+{
+    public class SPContext
+    {
+        readonly SPSite site;
+
+        SPContext(SPSite site)
+        {
+            this.site = site;
+        }
+
+        /// <summary>
+        /// The context of the current request, made once per request; null outside a request.
+        /// </summary>
+        public static SPContext Current
+        {
+            get
+            {
+                HttpContext http = HttpContext.Current;
+                if (http == null)
+                {
+                    return null;
+                }
+                SPContext context = http.Items[typeof(SPContext)] as SPContext;
+                if (context == null)
+                {
+                    string path = http.Request.Path;
+                    context = new SPContext(path.StartsWith("/_admin/", StringComparison.OrdinalIgnoreCase)
+                        ? SPFarm.Local.CentralAdministration
+                        : SPSite.Find(path, false));
+                    http.Items[typeof(SPContext)] = context;
+                }
+                return context;
+            }
+        }
+
+        public SPSite Site
+        {
+            get { return site; }
+        }
+    }
+}

@@ -1,0 +1,150 @@
+// Stand-in for SharePoint's site collections (Microsoft.SharePoint.SPSite, SPSiteCollection),
+// not the real product: the site collections of farm.xml, held in memory by their web
+// application; new SPSite(url) opens the one that holds the URL.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.SharePoint
+{
+    public class SPSite : IDisposable
+    {
+        readonly Guid id;
+        readonly string url;
+        readonly string serverRelativeUrl;
+        readonly SPWeb rootWeb;
+        readonly SPFeatureCollection features;
+
+        internal SPSite(Guid id, string url, string serverRelativeUrl, string title)
+        {
+            this.id = id;
+            this.url = url;
+            this.serverRelativeUrl = serverRelativeUrl;
+            rootWeb = new SPWeb(url, title);
+            features = new SPFeatureCollection();
+        }
+
+        /// <summary>
+        /// Opens the site collection of a content web application that holds the absolute URL.
+        /// </summary>
+        public SPSite(string requestUrl)
+            : this(Find(requestUrl, true))
+        {
+        }
+
+        SPSite(SPSite site)
+            : this(site.id, site.url, site.serverRelativeUrl, null)
+        {
+            rootWeb = site.rootWeb;
+            features = site.features;
+        }
+
+        public Guid ID
+        {
+            get { return id; }
+        }
+
+        public string Url
+        {
+            get { return url; }
+        }
+
+        public string ServerRelativeUrl
+        {
+            get { return serverRelativeUrl; }
+        }
+
+        public SPWeb RootWeb
+        {
+            get { return rootWeb; }
+        }
+
+        public SPFeatureCollection Features
+        {
+            get { return features; }
+        }
+
+        public SPWeb OpenWeb()
+        {
+            return rootWeb;
+        }
+
+        public void Close()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+
+        /// <summary>
+        /// The site collection whose URL (absolute, or else server-relative) is the longest
+        /// one that begins the given URL.
+        /// </summary>
+        internal static SPSite Find(string requestUrl, bool absolute)
+        {
+            SPSite found = null;
+            int foundLength = 0;
+            string wanted = requestUrl.TrimEnd('/') + "/";
+            foreach (SPWebApplication webApp in SPWebService.ContentService.WebApplications)
+            {
+                foreach (SPSite site in webApp.Sites)
+                {
+                    string siteUrl = (absolute ? site.url : site.serverRelativeUrl).TrimEnd('/') + "/";
+                    if (wanted.StartsWith(siteUrl, StringComparison.OrdinalIgnoreCase) && siteUrl.Length > foundLength)
+                    {
+                        found = site;
+                        foundLength = siteUrl.Length;
+                    }
+                }
+            }
+            if (found == null)
+            {
+                throw new FileNotFoundException("No site collection is found at " + requestUrl);
+            }
+            return found;
+        }
+    }
+
+    public class SPSiteCollection : List<SPSite>
+    {
+        /// <summary>
+        /// The site collection at a server-relative URL, or null.
+        /// </summary>
+        public SPSite this[string serverRelativeUrl]
+        {
+            get { return Find(delegate(SPSite site) { return site.ServerRelativeUrl == serverRelativeUrl; }); }
+        }
+    }
+
+    public class SPWeb : IDisposable
+    {
+        readonly string url;
+        readonly string title;
+
+        internal SPWeb(string url, string title)
+        {
+            this.url = url;
+            this.title = title;
+        }
+
+        public string Url
+        {
+            get { return url; }
+        }
+
+        public string Title
+        {
+            get { return title; }
+        }
+
+        public void Close()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
