@@ -1,6 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Numerics;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Jaldevex.ParentSelectorPL;
@@ -10,77 +9,54 @@ namespace Jaldevex.ParentSelector.Tests
 {
     /// <summary>
     /// The license keys' RSA, with a key pair of the test's own (no key of the product's is made).
+    /// A PKCS#1 v1.5 signature is a private-key encryption of the hash's DigestInfo with type 1
+    /// padding, so the framework's signing makes the blocks.
     /// </summary>
     public class RSAEncryptionTests
     {
-        readonly RSAParameters key;
+        // DigestInfo of SHA-1, which precedes the 20-byte hash in a signed block.
+        static readonly byte[] Sha1DigestInfo = { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2B, 0x0E, 0x03, 0x02, 0x1A, 0x05, 0x00, 0x04, 0x14 };
+
+        readonly RSACryptoServiceProvider pair = new RSACryptoServiceProvider(1024);
         readonly RSAEncryption rsa = new RSAEncryption();
 
         public RSAEncryptionTests()
         {
-            using (RSACryptoServiceProvider pair = new RSACryptoServiceProvider(1024))
-            {
-                key = pair.ExportParameters(true);
-                rsa.LoadPublicFromXml(pair.ToXmlString(false));
-            }
+            rsa.LoadPublicFromXml(pair.ToXmlString(false));
         }
 
         [Fact]
         public void PublicDecryptionReversesPrivateEncryptionBlockByBlock()
         {
-            // Longer than one block holds (128 - 11 bytes), so it takes two.
-            byte[] message = Encoding.UTF8.GetBytes("Farm;ff7d0a304d6148d3b35021a29777f9b0;250;x;01/01/2026;12/31/2027;" + new string('#', 80));
+            byte[] first = Hash("Farm;ff7d0a304d6148d3b35021a29777f9b0");
+            byte[] second = Hash("Server;817e2a10531a4a8cb64252d840607e4d");
 
-            Assert.Equal(message, rsa.PublicDecryption(PrivateEncryption(message)));
+            byte[] plainText = rsa.PublicDecryption(Sign(first).Concat(Sign(second)).ToArray());
+
+            Assert.Equal(Sha1DigestInfo.Concat(first).Concat(Sha1DigestInfo).Concat(second).ToArray(), plainText);
         }
 
         [Fact]
         public void PublicDecryptionRejectsWhatIsNoSuchBlock()
         {
             Assert.Throws<CryptographicException>(delegate { rsa.PublicDecryption(Encoding.UTF8.GetBytes("hello world")); });
-            // A whole block, but its value carries no type 1 padding.
-            byte[] unpadded = ToBytes(BigInteger.ModPow(12345, ToBigInteger(key.D), ToBigInteger(key.Modulus)), key.Modulus.Length);
+            // A whole block below the modulus whose value carries no type 1 padding.
+            byte[] unpadded = new byte[128];
+            unpadded[127] = 2;
             Assert.Throws<CryptographicException>(delegate { rsa.PublicDecryption(unpadded); });
         }
 
-        byte[] PrivateEncryption(byte[] message)
+        static byte[] Hash(string text)
         {
-            int size = key.Modulus.Length;
-            List<byte> cipher = new List<byte>();
-            for (int offset = 0; offset < message.Length; offset += size - 11)
+            using (SHA1 sha1 = SHA1.Create())
             {
-                int length = Math.Min(size - 11, message.Length - offset);
-                byte[] block = new byte[size];
-                block[1] = 1;
-                for (int i = 2; i < size - length - 1; i++)
-                {
-                    block[i] = 0xFF;
-                }
-                Array.Copy(message, offset, block, size - length, length);
-                cipher.AddRange(ToBytes(BigInteger.ModPow(ToBigInteger(block), ToBigInteger(key.D), ToBigInteger(key.Modulus)), size));
+                return sha1.ComputeHash(Encoding.UTF8.GetBytes(text));
             }
-            return cipher.ToArray();
         }
 
-        static BigInteger ToBigInteger(byte[] bigEndian)
+        byte[] Sign(byte[] hash)
         {
-            byte[] littleEndian = new byte[bigEndian.Length + 1];
-            for (int i = 0; i < bigEndian.Length; i++)
-            {
-                littleEndian[i] = bigEndian[bigEndian.Length - 1 - i];
-            }
-            return new BigInteger(littleEndian);
-        }
-
-        static byte[] ToBytes(BigInteger value, int length)
-        {
-            byte[] littleEndian = value.ToByteArray();
-            byte[] bigEndian = new byte[length];
-            for (int i = 0; i < length && i < littleEndian.Length; i++)
-            {
-                bigEndian[length - 1 - i] = littleEndian[i];
-            }
-            return bigEndian;
+            return pair.SignHash(hash, CryptoConfig.MapNameToOID("SHA1"));
         }
     }
 }
