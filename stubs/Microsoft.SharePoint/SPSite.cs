@@ -34,8 +34,10 @@ namespace Microsoft.SharePoint
         }
 
         SPSite(SPSite site)
-            : this(site.id, site.url, site.serverRelativeUrl, null)
         {
+            id = site.id;
+            url = site.url;
+            serverRelativeUrl = site.serverRelativeUrl;
             rootWeb = site.rootWeb;
             features = site.features;
         }

@@ -3,6 +3,7 @@
 // with its Default-zone URL and its site collections.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.Administration
@@ -68,7 +69,7 @@ namespace Microsoft.SharePoint.Administration
         {
             Uri url = new Uri((string)settings.Attribute("Url"));
             alternateUrls.Add(new SPAlternateUrl(url));
-            XElement[] siteSettings = new List<XElement>(settings.Elements("Site")).ToArray();
+            XElement[] siteSettings = settings.Elements("Site").ToArray();
             if (siteSettings.Length == 0)
             {
                 siteSettings = new XElement[] { settings };
