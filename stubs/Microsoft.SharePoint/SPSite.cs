@@ -120,7 +120,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWeb : IDisposable
+    public class SPWeb
     {
         readonly string url;
         readonly string title;
@@ -142,10 +142,6 @@ namespace Microsoft.SharePoint
         }
 
         public void Close()
-        {
-        }
-
-        public void Dispose()
         {
         }
     }
