@@ -5,7 +5,6 @@ using System.Web;
 using System.DirectoryServices;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Administration;
 
 namespace Jaldevex.ParentSelectorCommon
@@ -25,7 +24,7 @@ namespace Jaldevex.ParentSelectorCommon
         /// Must stay in the same order as ArithmeticOperator, because methods index this array with
         /// the enum value cast to int.
         /// </summary>
-        public static readonly string[] ArithmeticOperatorStrings = new string[14] {
+        public static readonly string[] ArithmeticOperatorStrings = new string[15] {
             "And",
             "BeginsWith",
             "Contains",
@@ -39,7 +38,8 @@ namespace Jaldevex.ParentSelectorCommon
             "Lt",
             "Membership",
             "Neq",
-            "Or"
+            "Or",
+            "And" // Nop: no operator is named, so an existing condition is kept with And
             };
 
         /// <summary>
@@ -65,7 +65,9 @@ namespace Jaldevex.ParentSelectorCommon
             Lt,
             Membership,
             Neq,
-            Or
+            Or,
+            Nop,
+            NotEq = Neq
         }
         #endregion enum ArithmeticOperator
 

@@ -1,10 +1,12 @@
 <%@ Application Language="C#" %>
 <%@ Import Namespace="Microsoft.SharePoint" %>
 <%@ Import Namespace="Microsoft.SharePoint.Administration" %>
+<%@ Import Namespace="Jaldevex.ParentSelectorCommon" %>
 
 <script runat="server">
     // Start-up of the example host: reads the farm settings and activates the product's feature
-    // on each root site collection, as an administrator does after deploying the solution.
+    // on each root site collection, as an administrator does after deploying the solution; makes
+    // the example list with its Parent Selector columns on the first root site.
     void Application_Start(object sender, EventArgs e)
     {
         SPSecurity.RunWithElevatedPrivileges(delegate()
@@ -13,6 +15,24 @@
             {
                 webApp.Sites["/"].Features.Add(new Guid("1b42a1b1-0b9d-4cea-a181-a0f914c0e47f"));
             }
+            SPWeb web = SPWebService.ContentService.WebApplications[0].Sites["/"].RootWeb;
+            if (web.Lists.TryGetList("Example") == null)
+            {
+                SPList list = web.Lists[web.Lists.Add("Example", "", SPListTemplateType.GenericList)];
+                AddParentSelector(list, "Parent", false, false);
+                AddParentSelector(list, "Parent (dialog)", true, false);
+                AddParentSelector(list, "Related", false, true);
+            }
         });
+    }
+
+    static void AddParentSelector(SPList list, string title, bool usePickerDialog, bool allowMultipleValues)
+    {
+        CommonLookupField field = (CommonLookupField)list.Fields.CreateNewField("Jaldevex.ParentSelector", title);
+        field.LookupList = list.ID.ToString();
+        field.LookupField = "Title";
+        field.UsePickerDialog = usePickerDialog;
+        field.AllowMultipleValues = allowMultipleValues;
+        list.Fields.Add(field);
     }
 </script>

@@ -1,6 +1,6 @@
 // Stand-in for SharePoint's request context (Microsoft.SharePoint.SPContext), not the real
-// product: the site collection comes from the request's path; requests under /_admin/ belong to
-// Central Administration.
+// product: the site collection comes from the request's path (requests under /_admin/ belong to
+// Central Administration), the list and item from its List and ID values.
 using System;
 using System.Web;
 using Microsoft.SharePoint.Administration;
@@ -44,6 +44,35 @@ namespace Microsoft.SharePoint
         public SPSite Site
         {
             get { return site; }
+        }
+
+        public SPWeb Web
+        {
+            get { return site.RootWeb; }
+        }
+
+        /// <summary>
+        /// The list named by the request's List value, or null.
+        /// </summary>
+        public SPList List
+        {
+            get
+            {
+                string listId = HttpContext.Current.Request.QueryString["List"];
+                return string.IsNullOrEmpty(listId) ? null : Web.Lists[new Guid(listId)];
+            }
+        }
+
+        /// <summary>
+        /// The item of the list named by the request's ID value, or null.
+        /// </summary>
+        public SPListItem ListItem
+        {
+            get
+            {
+                string itemId = HttpContext.Current.Request.QueryString["ID"];
+                return List == null || string.IsNullOrEmpty(itemId) ? null : List.GetItemById(int.Parse(itemId));
+            }
         }
     }
 }

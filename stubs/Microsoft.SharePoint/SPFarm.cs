@@ -19,6 +19,7 @@ namespace Microsoft.SharePoint.Administration
         readonly List<SPServer> servers = new List<SPServer>();
         readonly List<SPService> services = new List<SPService>();
         readonly SPFeatureDefinitionCollection featureDefinitions = new SPFeatureDefinitionCollection();
+        readonly Dictionary<string, XElement> fieldTypes = new Dictionary<string, XElement>();
         Guid id;
         string propertiesFile;
         SPSite centralAdministration;
@@ -66,6 +67,14 @@ namespace Microsoft.SharePoint.Administration
                 featureDefinitions.Add(new SPFeatureDefinition(Path.Combine(featureFolder, "feature.xml")));
             }
 
+            foreach (string file in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(features), "XML"), "fldtypes_*.xml"))
+            {
+                foreach (XElement fieldType in XDocument.Load(file).Root.Elements("FieldType"))
+                {
+                    fieldTypes[SPField.FieldTypeValue(fieldType, "TypeName")] = fieldType;
+                }
+            }
+
             propertiesFile = Path.Combine(Path.Combine(folder, (string)farm.Attribute("Data")), "farm.properties.xml");
             if (File.Exists(propertiesFile))
             {
@@ -99,6 +108,14 @@ namespace Microsoft.SharePoint.Administration
         public SPFeatureDefinitionCollection FeatureDefinitions
         {
             get { return featureDefinitions; }
+        }
+
+        /// <summary>
+        /// The custom field types of the hive's TEMPLATE/XML/fldtypes_*.xml, by type name.
+        /// </summary>
+        internal Dictionary<string, XElement> FieldTypes
+        {
+            get { return fieldTypes; }
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's site collections (Microsoft.SharePoint.SPSite, SPSiteCollection),
 // not the real product: the site collections of farm.xml, held in memory by their web
-// application; new SPSite(url) opens the one that holds the URL.
+// application, each with its root web and the web's lists; new SPSite(url) opens the one that
+// holds the URL.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +22,7 @@ namespace Microsoft.SharePoint
             this.id = id;
             this.url = url;
             this.serverRelativeUrl = serverRelativeUrl;
-            rootWeb = new SPWeb(url, title);
+            rootWeb = new SPWeb(this, url, serverRelativeUrl, title);
             features = new SPFeatureCollection();
         }
 
@@ -69,6 +70,18 @@ namespace Microsoft.SharePoint
 
         public SPWeb OpenWeb()
         {
+            return rootWeb;
+        }
+
+        /// <summary>
+        /// The web of that id; the stand-in's site collections hold their root web alone.
+        /// </summary>
+        public SPWeb OpenWeb(Guid webId)
+        {
+            if (webId != rootWeb.ID)
+            {
+                throw new FileNotFoundException("No web has the id " + webId);
+            }
             return rootWeb;
         }
 
@@ -120,15 +133,42 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWeb
+    public class SPWeb : IDisposable
     {
+        readonly SPSite site;
         readonly string url;
+        readonly string serverRelativeUrl;
         readonly string title;
+        readonly Guid id = Guid.NewGuid();
+        readonly SPListCollection lists;
 
-        internal SPWeb(string url, string title)
+        internal SPWeb(SPSite site, string url, string serverRelativeUrl, string title)
         {
+            this.site = site;
             this.url = url;
+            this.serverRelativeUrl = serverRelativeUrl;
             this.title = title;
+            lists = new SPListCollection(this);
+        }
+
+        public Guid ID
+        {
+            get { return id; }
+        }
+
+        public SPSite Site
+        {
+            get { return site; }
+        }
+
+        public string ServerRelativeUrl
+        {
+            get { return serverRelativeUrl; }
+        }
+
+        public SPListCollection Lists
+        {
+            get { return lists; }
         }
 
         public string Url
@@ -142,6 +182,10 @@ namespace Microsoft.SharePoint
         }
 
         public void Close()
+        {
+        }
+
+        public void Dispose()
         {
         }
     }

@@ -471,4 +471,16 @@ namespace Jaldevex.ParentSelectorCommon.Common
 			SetAttribute("type", "text/css");
 		}
 	}
+
+	/// <summary>
+	/// 引用 CSS 文件的 link 标签
+	/// </summary>
+	public class HtmlCSSLink : HtmlLink
+	{
+		public HtmlCSSLink()
+		{
+			Attributes["rel"] = "stylesheet";
+			Attributes["type"] = "text/css";
+		}
+	}
 }

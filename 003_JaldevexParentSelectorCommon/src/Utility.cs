@@ -1,0 +1,88 @@
+using System;
+using Microsoft.SharePoint;
+
+namespace Jaldevex.ParentSelectorCommon
+{
+    /// <summary>
+    /// Finds columns and items without throwing: a missing one is null.
+    /// </summary>
+    public static class Utility
+    {
+        public static SPField GetFieldByInternalName(SPFieldCollection fields, string internalName)
+        {
+            try
+            {
+                return fields.GetFieldByInternalName(internalName);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The column of that internal name, or else of that display name.
+        /// </summary>
+        public static SPField GetFieldByName(SPFieldCollection fields, string name)
+        {
+            return GetFieldByInternalName(fields, name) ?? (fields.ContainsField(name) ? fields.GetField(name) : null);
+        }
+
+        public static SPField GetFieldById(SPFieldCollection fields, Guid id)
+        {
+            try
+            {
+                return fields[id];
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+
+        public static SPListItem GetItemById(SPListItemCollection items, int id)
+        {
+            foreach (SPListItem item in items)
+            {
+                if (item.ID == id)
+                {
+                    return item;
+                }
+            }
+            return null;
+        }
+
+        public static class Url
+        {
+            /// <summary>
+            /// The URL of a list's form, absolute or server-relative.
+            /// </summary>
+            public static string GetListFormUrl(SPWeb web, SPList list, PAGETYPE pageType, bool absolute)
+            {
+                string url = pageType == PAGETYPE.PAGE_EDITFORM ? list.DefaultEditFormUrl
+                    : pageType == PAGETYPE.PAGE_NEWFORM ? list.DefaultNewFormUrl
+                    : list.DefaultDisplayFormUrl;
+                return absolute ? new Uri(new Uri(web.Url), url).ToString() : url;
+            }
+        }
+    }
+
+    public static class FieldUtility
+    {
+        /// <summary>
+        /// The id of SharePoint's built-in Content Type column.
+        /// </summary>
+        public static readonly Guid FieldID_contentType = new Guid("c042a256-787d-4a6f-8a8a-cf6ab767f12d");
+    }
+
+    public static class ResourceUtility
+    {
+        /// <summary>
+        /// One of SharePoint's own texts.
+        /// </summary>
+        public static string GetResourceString(string key)
+        {
+            return SPResource.GetString(key);
+        }
+    }
+}
