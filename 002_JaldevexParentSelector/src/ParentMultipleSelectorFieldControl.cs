@@ -1,6 +1,7 @@
 using Microsoft.SharePoint;
 using Jaldevex.ParentSelectorCommon;
 
+using WebUtility = Microsoft.SharePoint.Utilities.SPUtility;
 
 namespace Jaldevex.ParentSelector
 {

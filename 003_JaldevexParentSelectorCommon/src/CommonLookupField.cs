@@ -56,6 +56,7 @@ namespace Jaldevex.ParentSelectorCommon
         }
 
         private CommonFieldHelper _helper;
+        private List<string> _newDependentLookupFields;
 
         public CommonLookupField(SPFieldCollection fields, string fieldName) : base(fields, fieldName)
         {
@@ -189,6 +190,48 @@ namespace Jaldevex.ParentSelectorCommon
             {
                 Update();
             }
+            if (_newDependentLookupFields != null)
+            {
+                SetDependentLookupFields(_newDependentLookupFields);
+            }
+        }
+
+        /// <summary>
+        /// The dependent lookups of this column: the lookup list's other columns shown beside it.
+        /// </summary>
+        internal List<SPFieldLookup> GetDependentLookupFields()
+        {
+            return ParentList.Fields.Cast<SPField>().OfType<SPFieldLookup>()
+                .Where(f => f.IsDependentLookup && new Guid(f.PrimaryFieldId) == Id).ToList();
+        }
+
+        /// <summary>
+        /// Adds a dependent lookup for each of these columns and deletes the others; a new field
+        /// keeps them until it is added.
+        /// </summary>
+        internal void SetDependentLookupFields(List<string> showFields)
+        {
+            if (Id == Guid.Empty)
+            {
+                _newDependentLookupFields = showFields;
+                return;
+            }
+            SPFieldCollection fields = ParentList.Fields;
+            List<SPFieldLookup> dependents = GetDependentLookupFields();
+            foreach (SPFieldLookup dependent in dependents.Where(d => !showFields.Contains(d.LookupField)))
+            {
+                fields.Delete(dependent.InternalName);
+            }
+            OpenLookupWeb(this, delegate(SPWeb web, SPList list, SPField field)
+            {
+                foreach (string showField in showFields.Where(f => !dependents.Any(d => d.LookupField == f)))
+                {
+                    string name = fields.AddDependentLookup(Title + ":" + list.Fields.GetFieldByInternalName(showField).Title, Id);
+                    SPFieldLookup dependent = (SPFieldLookup)fields.GetFieldByInternalName(name);
+                    dependent.LookupField = showField;
+                    dependent.Update();
+                }
+            });
         }
 
         public override BaseFieldControl FieldRenderingControl

@@ -40,6 +40,22 @@ namespace Jaldevex.ParentSelectorCommon
             }
         }
 
+        /// <summary>
+        /// Compares two strings as SharePoint does its own values: ignoring case.
+        /// </summary>
+        public static bool StsCompareStrings(string value1, string value2)
+        {
+            return string.Equals(value1, value2, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static void GoToAllFields(SPFieldCollection fields, Action<SPField> code)
+        {
+            foreach (SPField field in fields)
+            {
+                code(field);
+            }
+        }
+
         public static SPListItem GetItemById(SPListItemCollection items, int id)
         {
             foreach (SPListItem item in items)

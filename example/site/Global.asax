@@ -6,7 +6,8 @@
 <script runat="server">
     // Start-up of the example host: reads the farm settings and activates the product's feature
     // on each root site collection, as an administrator does after deploying the solution; makes
-    // the example list with its Parent Selector columns on the first root site.
+    // the example list with its Parent Selector columns and a standard lookup on the first root
+    // site.
     void Application_Start(object sender, EventArgs e)
     {
         SPSecurity.RunWithElevatedPrivileges(delegate()
@@ -22,6 +23,7 @@
                 AddParentSelector(list, "Parent", false, false);
                 AddParentSelector(list, "Parent (dialog)", true, false);
                 AddParentSelector(list, "Related", false, true);
+                list.Fields.AddLookup("Standard parent", list.ID, false);
             }
         });
     }

@@ -63,6 +63,11 @@ namespace Microsoft.SharePoint
             }
         }
 
+        public Guid ListId
+        {
+            get { return List == null ? Guid.Empty : List.ID; }
+        }
+
         /// <summary>
         /// The item of the list named by the request's ID value, or null.
         /// </summary>

@@ -22,7 +22,7 @@ namespace Microsoft.SharePoint.Administration
         readonly Dictionary<string, XElement> fieldTypes = new Dictionary<string, XElement>();
         Guid id;
         string propertiesFile;
-        SPSite centralAdministration;
+        SPAdministrationWebApplication administration;
 
         /// <summary>
         /// The farm of this host, read from farm.xml on first use.
@@ -59,7 +59,7 @@ namespace Microsoft.SharePoint.Administration
             }
             services.Add(contentService);
             XElement admin = farm.Element("CentralAdministration");
-            centralAdministration = new SPWebApplication(admin).Sites[0];
+            administration = new SPAdministrationWebApplication(admin);
 
             string features = Path.Combine(Path.Combine(Path.Combine(folder, (string)farm.Attribute("Hive")), "TEMPLATE"), "FEATURES");
             foreach (string featureFolder in Directory.GetDirectories(features))
@@ -123,7 +123,12 @@ namespace Microsoft.SharePoint.Administration
         /// </summary>
         internal SPSite CentralAdministration
         {
-            get { return centralAdministration; }
+            get { return administration.Sites[0]; }
+        }
+
+        internal SPAdministrationWebApplication AdministrationWebApplication
+        {
+            get { return administration; }
         }
 
         /// <summary>

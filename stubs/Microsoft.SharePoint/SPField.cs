@@ -105,6 +105,21 @@ namespace Microsoft.SharePoint
             get { return GetBool("ReadOnly"); }
         }
 
+        public bool Indexed
+        {
+            get { return GetBool("Indexed"); }
+            set { SetBool("Indexed", value); }
+        }
+
+        /// <summary>
+        /// The value a new item starts with.
+        /// </summary>
+        public string DefaultValue
+        {
+            get { return (string)schema.Element("Default"); }
+            set { schema.SetElementValue("Default", string.IsNullOrEmpty(value) ? null : value); }
+        }
+
         public bool Required
         {
             get { return GetBool("Required"); }
@@ -229,7 +244,7 @@ namespace Microsoft.SharePoint
 
         public Guid LookupWebId
         {
-            get { return Schema.Attribute("WebId") == null ? Guid.Empty : new Guid((string)Schema.Attribute("WebId")); }
+            get { return Schema.Attribute("WebId") != null ? new Guid((string)Schema.Attribute("WebId")) : ParentList == null ? Guid.Empty : ParentList.ParentWeb.ID; }
             set { Schema.SetAttributeValue("WebId", value); }
         }
 
@@ -248,9 +263,50 @@ namespace Microsoft.SharePoint
             set { SetBool("Mult", value); }
         }
 
+        public bool UnlimitedLengthInDocumentLibrary
+        {
+            get { return GetBool("UnlimitedLengthInDocumentLibrary"); }
+            set { SetBool("UnlimitedLengthInDocumentLibrary", value); }
+        }
+
+        public SPRelationshipDeleteBehavior RelationshipDeleteBehavior
+        {
+            get { return Schema.Attribute("RelationshipDeleteBehavior") == null ? SPRelationshipDeleteBehavior.None : (SPRelationshipDeleteBehavior)Enum.Parse(typeof(SPRelationshipDeleteBehavior), (string)Schema.Attribute("RelationshipDeleteBehavior")); }
+            set { Schema.SetAttributeValue("RelationshipDeleteBehavior", value); }
+        }
+
+        public bool IsRelationship
+        {
+            get { return GetBool("IsRelationship"); }
+            set { SetBool("IsRelationship", value); }
+        }
+
+        public bool CountRelated
+        {
+            get { return GetBool("CountRelated"); }
+        }
+
+        /// <summary>
+        /// A dependent lookup shows another column of the items that its primary lookup holds.
+        /// </summary>
+        public bool IsDependentLookup
+        {
+            get { return Schema.Attribute("FieldRef") != null; }
+        }
+
+        public string PrimaryFieldId
+        {
+            get { return (string)Schema.Attribute("FieldRef"); }
+        }
+
         public override BaseFieldControl FieldRenderingControl
         {
-            get { throw new NotSupportedException("The stand-in has no form control for a standard lookup column."); }
+            get
+            {
+                LookupField control = new LookupField();
+                control.FieldName = InternalName;
+                return control;
+            }
         }
 
         public override object GetFieldValue(string value)
@@ -342,6 +398,19 @@ namespace Microsoft.SharePoint
         }
     }
 
+    public enum SPRelationshipDeleteBehavior
+    {
+        None, Cascade, Restrict
+    }
+
+    public static class SPFieldIndexCollection
+    {
+        /// <summary>
+        /// The most columns of a list that can be indexed.
+        /// </summary>
+        public const int Capacity = 20;
+    }
+
     public class SPUser
     {
         internal SPUser(int id, string name)
@@ -353,6 +422,16 @@ namespace Microsoft.SharePoint
         public int ID { get; private set; }
 
         public string Name { get; private set; }
+
+        public string LoginName { get; internal set; }
+
+        public bool IsSiteAdmin { get; internal set; }
+
+        public bool IsDomainGroup { get; internal set; }
+    }
+
+    public class SPUserCollection : List<SPUser>
+    {
     }
 
     /// <summary>
@@ -378,6 +457,10 @@ namespace Microsoft.SharePoint
     {
         readonly List<XElement> schemas = new List<XElement>();
         readonly SPList list;
+
+        internal SPFieldCollection()
+        {
+        }
 
         internal SPFieldCollection(SPList list)
         {
@@ -438,6 +521,38 @@ namespace Microsoft.SharePoint
         public bool ContainsField(string strName)
         {
             return Find(strName, true) != null;
+        }
+
+        /// <summary>
+        /// Adds a standard lookup column to a list of the same web.
+        /// </summary>
+        public string AddLookup(string displayName, Guid lookupListId, bool bRequired)
+        {
+            SPFieldLookup field = (SPFieldLookup)CreateNewField("Lookup", displayName);
+            field.LookupList = lookupListId.ToString("B");
+            field.LookupWebId = list.ParentWeb.ID;
+            field.Required = bRequired;
+            return Add(field);
+        }
+
+        /// <summary>
+        /// Adds a read-only lookup that shows another column of the items that a lookup holds.
+        /// </summary>
+        public string AddDependentLookup(string displayName, Guid primaryLookupFieldId)
+        {
+            SPFieldLookup primary = (SPFieldLookup)this[primaryLookupFieldId];
+            SPFieldLookup field = (SPFieldLookup)CreateNewField(primary.AllowMultipleValues ? "LookupMulti" : "Lookup", displayName);
+            field.LookupList = primary.LookupList;
+            field.LookupWebId = primary.LookupWebId;
+            field.AllowMultipleValues = primary.AllowMultipleValues;
+            field.Schema.SetAttributeValue("FieldRef", primaryLookupFieldId.ToString("B"));
+            field.SetBool("ReadOnly", true);
+            return Add(field);
+        }
+
+        public void Delete(string strName)
+        {
+            schemas.Remove(SchemaOf(strName));
         }
 
         /// <summary>

@@ -105,9 +105,9 @@ namespace Microsoft.SharePoint
                 case "ContentType":
                     return folder == null ? "Item" : "Folder";
             }
-            object value;
-            values.TryGetValue(field.InternalName, out value);
             SPFieldLookup lookup = field as SPFieldLookup;
+            object value;
+            values.TryGetValue(lookup != null && lookup.IsDependentLookup ? list.Fields[new Guid(lookup.PrimaryFieldId)].InternalName : field.InternalName, out value);
             if (lookup == null || value == null)
             {
                 return value;

@@ -1,10 +1,12 @@
 // Stand-in for SharePoint's site collections (Microsoft.SharePoint.SPSite, SPSiteCollection),
 // not the real product: the site collections of farm.xml, held in memory by their web
-// application, each with its root web and the web's lists; new SPSite(url) opens the one that
-// holds the URL.
+// application, each with its root web and the web's lists, users (from the settings file) and
+// content types; new SPSite(url) opens the one that holds the URL.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Microsoft.SharePoint.Administration;
 
 namespace Microsoft.SharePoint
@@ -141,6 +143,8 @@ namespace Microsoft.SharePoint
         readonly string title;
         readonly Guid id = Guid.NewGuid();
         readonly SPListCollection lists;
+        readonly SPUserCollection allUsers = new SPUserCollection();
+        readonly SPContentTypeCollection contentTypes = new SPContentTypeCollection();
 
         internal SPWeb(SPSite site, string url, string serverRelativeUrl, string title)
         {
@@ -149,6 +153,7 @@ namespace Microsoft.SharePoint
             this.serverRelativeUrl = serverRelativeUrl;
             this.title = title;
             lists = new SPListCollection(this);
+            contentTypes.Add(new SPContentType("Item"));
         }
 
         public Guid ID
@@ -171,6 +176,27 @@ namespace Microsoft.SharePoint
             get { return lists; }
         }
 
+        /// <summary>
+        /// The users of the site, from the settings file.
+        /// </summary>
+        public SPUserCollection AllUsers
+        {
+            get { return allUsers; }
+        }
+
+        public SPContentTypeCollection ContentTypes
+        {
+            get { return contentTypes; }
+        }
+
+        /// <summary>
+        /// The custom field types of the hive.
+        /// </summary>
+        public List<SPFieldTypeDefinition> FieldTypeDefinitionCollection
+        {
+            get { return SPFarm.Local.FieldTypes.Values.Select(t => new SPFieldTypeDefinition(t)).ToList(); }
+        }
+
         public string Url
         {
             get { return url; }
@@ -187,6 +213,68 @@ namespace Microsoft.SharePoint
 
         public void Dispose()
         {
+        }
+    }
+}
+
+namespace Microsoft.SharePoint
+{
+    public class SPContentType
+    {
+        readonly SPFieldCollection fields = new SPFieldCollection();
+
+        internal SPContentType(string name)
+        {
+            Name = name;
+            fields.AddBuiltIn("Title", "Text", new Guid("fa564e0f-0c70-4ab9-b863-0177e6ddd247"), "Required='TRUE'");
+        }
+
+        public string Name { get; private set; }
+
+        public SPFieldCollection Fields
+        {
+            get { return fields; }
+        }
+    }
+
+    public class SPContentTypeCollection : List<SPContentType>
+    {
+        public SPContentType this[string name]
+        {
+            get { return Find(c => c.Name == name); }
+        }
+    }
+
+    /// <summary>
+    /// A field type of the hive's fldtypes files.
+    /// </summary>
+    public class SPFieldTypeDefinition
+    {
+        readonly XElement definition;
+
+        internal SPFieldTypeDefinition(XElement definition)
+        {
+            this.definition = definition;
+        }
+
+        public string TypeName
+        {
+            get { return SPField.FieldTypeValue(definition, "TypeName"); }
+        }
+
+        public string TypeDisplayName
+        {
+            get { return SPField.FieldTypeValue(definition, "TypeDisplayName"); }
+        }
+
+        public bool UserCreatable
+        {
+            get { return SPField.FieldTypeValue(definition, "UserCreatable") == "TRUE"; }
+        }
+
+        public string FieldEditorUserControl
+        {
+            get { return SPField.FieldTypeValue(definition, "FieldEditorUserControl"); }
         }
     }
 }

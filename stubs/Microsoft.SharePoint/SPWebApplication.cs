@@ -1,6 +1,6 @@
 // Stand-in for SharePoint's web services and web applications
 // (Microsoft.SharePoint.Administration), not the real product: each web application of farm.xml
-// with its Default-zone URL and its site collections.
+// with its Default-zone URL and its site collections with their users; Central Administration's.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,7 +77,16 @@ namespace Microsoft.SharePoint.Administration
             foreach (XElement site in siteSettings)
             {
                 string relativeUrl = (string)site.Attribute("RelativeUrl") ?? "/";
-                sites.Add(new SPSite(new Guid((string)site.Attribute("Id")), url.GetLeftPart(UriPartial.Authority) + relativeUrl.TrimEnd('/'), relativeUrl, (string)site.Attribute("Title")));
+                SPSite newSite = new SPSite(new Guid((string)site.Attribute("Id")), url.GetLeftPart(UriPartial.Authority) + relativeUrl.TrimEnd('/'), relativeUrl, (string)site.Attribute("Title"));
+                foreach (XElement user in site.Elements("User"))
+                {
+                    SPUser siteUser = new SPUser(newSite.RootWeb.AllUsers.Count + 1, (string)user.Attribute("Name"));
+                    siteUser.LoginName = (string)user.Attribute("Login");
+                    siteUser.IsSiteAdmin = (bool?)user.Attribute("SiteAdmin") ?? false;
+                    siteUser.IsDomainGroup = (bool?)user.Attribute("DomainGroup") ?? false;
+                    newSite.RootWeb.AllUsers.Add(siteUser);
+                }
+                sites.Add(newSite);
             }
         }
 
@@ -105,6 +114,25 @@ namespace Microsoft.SharePoint.Administration
                 }
             }
             return null;
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.Administration
+{
+    /// <summary>
+    /// The web application of Central Administration.
+    /// </summary>
+    public class SPAdministrationWebApplication : SPWebApplication
+    {
+        internal SPAdministrationWebApplication(XElement settings)
+            : base(settings)
+        {
+        }
+
+        public static SPAdministrationWebApplication Local
+        {
+            get { return SPFarm.Local.AdministrationWebApplication; }
         }
     }
 }

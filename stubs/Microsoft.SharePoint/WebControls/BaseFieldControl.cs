@@ -1,8 +1,9 @@
 // Stand-in for SharePoint's item-form controls (Microsoft.SharePoint.WebControls.FieldMetadata,
-// BaseFieldControl, TextField, SPHtmlSelect), not the real product: plain WebForms controls. A
-// field control takes its list and item from SPContext, holds a value, validates it and shows
-// its error message under itself.
+// BaseFieldControl, TextField, LookupField, SPHtmlSelect), not the real product: plain WebForms
+// controls. A field control takes its list and item from SPContext, holds a value, validates it
+// and shows its error message under itself.
 using System;
+using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -129,6 +130,69 @@ namespace Microsoft.SharePoint.WebControls
             {
                 EnsureChildControls();
                 textBox.Text = Convert.ToString(value);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The control of a standard lookup: a drop-down of the looked-up list's items, or a list box
+    /// when the column takes several; their texts on a display form.
+    /// </summary>
+    public class LookupField : BaseFieldControl
+    {
+        ListControl list;
+
+        protected override void CreateChildControls()
+        {
+            SPFieldLookup lookup = (SPFieldLookup)Field;
+            SPFieldLookupValueCollection current = ItemFieldValue as SPFieldLookupValueCollection ?? new SPFieldLookupValueCollection();
+            if (ItemFieldValue is SPFieldLookupValue)
+            {
+                current.Add((SPFieldLookupValue)ItemFieldValue);
+            }
+            if (ControlMode == SPControlMode.Display)
+            {
+                Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(string.Join("; ", current.Select(v => v.LookupValue).ToArray()))));
+                return;
+            }
+            if (lookup.AllowMultipleValues)
+            {
+                ListBox listBox = new ListBox();
+                listBox.SelectionMode = ListSelectionMode.Multiple;
+                list = listBox;
+            }
+            else
+            {
+                list = new DropDownList();
+                list.Items.Add(new ListItem("(None)", ""));
+            }
+            list.ID = "Lookup";
+            SPList target = lookup.ParentList.ParentWeb.Lists[new Guid(lookup.LookupList)];
+            foreach (SPListItem item in target.Items)
+            {
+                ListItem option = new ListItem(Convert.ToString(item[lookup.LookupField]), item.ID.ToString());
+                option.Selected = current.Any(v => v.LookupId == item.ID);
+                list.Items.Add(option);
+            }
+            Controls.Add(list);
+        }
+
+        public override object Value
+        {
+            get
+            {
+                EnsureChildControls();
+                if (list == null)
+                {
+                    return ItemFieldValue;
+                }
+                SPFieldLookupValueCollection values = new SPFieldLookupValueCollection();
+                values.AddRange(list.Items.Cast<ListItem>().Where(i => i.Selected && i.Value.Length > 0).Select(i => new SPFieldLookupValue(int.Parse(i.Value), i.Text)));
+                if (((SPFieldLookup)Field).AllowMultipleValues)
+                {
+                    return values;
+                }
+                return values.Count == 0 ? null : values[0];
             }
         }
     }

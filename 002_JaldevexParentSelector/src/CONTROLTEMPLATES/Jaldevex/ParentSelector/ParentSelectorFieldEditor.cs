@@ -9,7 +9,6 @@ using System.Web.UI.HtmlControls;
 using System.Xml.XPath;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.WebControls;
 using Jaldevex.ParentSelectorCommon;
 using Microsoft.SharePoint.Administration;
@@ -28,6 +27,23 @@ namespace Jaldevex.ParentSelector.CONTROLTEMPLATES.Jaldevex.ParentSelector
 
         SPFarm frm = SPFarm.Local;
         string[] lsplit;
+
+        /// <summary>
+        /// HostingEnvironment.Impersonate() where the runtime has it. Mono throws
+        /// NotImplementedException, having no Windows identity to revert to, and nothing is
+        /// impersonated there.
+        /// </summary>
+        static IDisposable Impersonate()
+        {
+            try
+            {
+                return HostingEnvironment.Impersonate();
+            }
+            catch (NotImplementedException)
+            {
+                return null;
+            }
+        }
         /// <summary>
         /// Decides which stored licence applies and lets the chosen check set lblLicenseCheck,
         /// LicenseStatus and the Enabled state of the editing controls. When several checks run,
@@ -37,7 +53,7 @@ namespace Jaldevex.ParentSelector.CONTROLTEMPLATES.Jaldevex.ParentSelector
         {
             // Farm property reads run under the application pool identity rather than the
             // requesting user.
-            using (HostingEnvironment.Impersonate())
+            using (Impersonate())
             {
 
                 bool foundLicense = false;
@@ -190,7 +206,7 @@ namespace Jaldevex.ParentSelector.CONTROLTEMPLATES.Jaldevex.ParentSelector
         {
             bool foundLicense = false;
             DateTime trialED;
-            using (HostingEnvironment.Impersonate())
+            using (Impersonate())
             {
                 trialED = Convert.ToDateTime(frm.Properties["Jaldevex_0fd392ce-bf1a-4084-9141-e0f136c05ea0_Date"]);
                 if (trialED != System.DateTime.MinValue)
@@ -276,7 +292,7 @@ namespace Jaldevex.ParentSelector.CONTROLTEMPLATES.Jaldevex.ParentSelector
         protected bool CheckServerLicense(string str)
         {
             bool foundLicense = false;
-            using (HostingEnvironment.Impersonate())
+            using (Impersonate())
             {
                 try
                 {
@@ -419,7 +435,7 @@ namespace Jaldevex.ParentSelector.CONTROLTEMPLATES.Jaldevex.ParentSelector
             bool foundLicense = false;
             try
             {
-                using (HostingEnvironment.Impersonate())
+                using (Impersonate())
                 {
                     if (!string.IsNullOrEmpty(str))
                     {
@@ -523,7 +539,7 @@ namespace Jaldevex.ParentSelector.CONTROLTEMPLATES.Jaldevex.ParentSelector
         protected void userCount()
         {
             int count = 0;
-            using (HostingEnvironment.Impersonate())
+            using (Impersonate())
             {
                 using (SPSite site = new SPSite(SPContext.Current.Site.Url))
                 {
@@ -1071,7 +1087,7 @@ namespace Jaldevex.ParentSelector.CONTROLTEMPLATES.Jaldevex.ParentSelector
         {
             base.OnInit(e);
 
-            using (HostingEnvironment.Impersonate())
+            using (Impersonate())
             {
                 // Only the modulus and exponent are loaded. PublicDecryption uses this key to read
                 // licence strings.
@@ -1097,7 +1113,7 @@ namespace Jaldevex.ParentSelector.CONTROLTEMPLATES.Jaldevex.ParentSelector
 
             string publicAndPrivateKeyXML = "<RSAKeyValue><Modulus>sw+HyY6N7BTHknuw7cIWX20p+NrbgZwz+4u3E3+sfHw8qIGi6V9NE79dCOxMfNQ684S1TqDfPakQ9qZV0+5lpI/8M1tFlGY9BWT7T5j7eQDbRnFWPUqH259tjX8oli/1S4AjaN39IehWvDZQMo4+1+je9YIw+Xdgz3Tv1LHsp2s=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
 
-            using (HostingEnvironment.Impersonate())
+            using (Impersonate())
             {
                 if (!IsPostBack)
                 {
