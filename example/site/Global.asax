@@ -5,7 +5,7 @@
 
 <script runat="server">
     // Start-up of the example host: reads the farm settings and activates the product's feature
-    // on each root site collection, as an administrator does after deploying the solution; makes
+    // on each site collection, as an administrator does after deploying the solution; makes
     // the example list with its Parent Selector columns and a standard lookup on the first root
     // site.
     void Application_Start(object sender, EventArgs e)
@@ -14,7 +14,10 @@
         {
             foreach (SPWebApplication webApp in SPWebService.ContentService.WebApplications)
             {
-                webApp.Sites["/"].Features.Add(new Guid("1b42a1b1-0b9d-4cea-a181-a0f914c0e47f"));
+                foreach (SPSite site in webApp.Sites)
+                {
+                    site.Features.Add(new Guid("1b42a1b1-0b9d-4cea-a181-a0f914c0e47f"));
+                }
             }
             SPWeb web = SPWebService.ContentService.WebApplications[0].Sites["/"].RootWeb;
             if (web.Lists.TryGetList("Example") == null)
