@@ -78,6 +78,20 @@ namespace Jaldevex.ParentSelectorCommon
         }
 
         /// <summary>
+        /// Sets the column's validation formula and the message shown when an item fails it.
+        /// </summary>
+        public void SetFieldValidationValue(string formula, string message)
+        {
+            XElement schema = XElement.Parse(_field.SchemaXml);
+            schema.SetElementValue("Validation", string.IsNullOrEmpty(formula) ? null : formula);
+            if (schema.Element("Validation") != null)
+            {
+                schema.Element("Validation").SetAttributeValue("Message", message);
+            }
+            _field.SchemaXml = schema.ToString(SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>
         /// Stores the values kept for a new field; true when there were any.
         /// </summary>
         internal bool StoreNewFieldValues()

@@ -13,7 +13,7 @@ namespace Jaldevex.ParentSelectorCommon
     /// <summary>
     /// Presents common webpart implementation.
     /// </summary>
-    public abstract class CommonWebPart : WebPart
+    public abstract class CommonWebPart : Microsoft.SharePoint.WebPartPages.WebPart
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="CommonWebPart"/> class.

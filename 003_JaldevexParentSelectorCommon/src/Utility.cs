@@ -1,4 +1,7 @@
 using System;
+using System.Globalization;
+using System.Web;
+using System.Web.UI;
 using Microsoft.SharePoint;
 
 namespace Jaldevex.ParentSelectorCommon
@@ -80,6 +83,14 @@ namespace Jaldevex.ParentSelectorCommon
                     : list.DefaultDisplayFormUrl;
                 return absolute ? new Uri(new Uri(web.Url), url).ToString() : url;
             }
+
+            /// <summary>
+            /// Joins two parts of a URL with one slash between them.
+            /// </summary>
+            public static string CombineUrl(string baseUrl, string relativeUrl)
+            {
+                return baseUrl.TrimEnd('/') + "/" + relativeUrl.TrimStart('/');
+            }
         }
     }
 
@@ -89,6 +100,87 @@ namespace Jaldevex.ParentSelectorCommon
         /// The id of SharePoint's built-in Content Type column.
         /// </summary>
         public static readonly Guid FieldID_contentType = new Guid("c042a256-787d-4a6f-8a8a-cf6ab767f12d");
+    }
+
+    public static class ConvertUtility
+    {
+        public static string ConvertIntegerToString(int value)
+        {
+            return value.ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The integer that a text holds, or the default when it holds none.
+        /// </summary>
+        public static int ConvertStringToInteger(string value, int defaultValue)
+        {
+            int result;
+            return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+    }
+
+    public static class ControlUtility
+    {
+        /// <summary>
+        /// A value of the view state, or the default when it holds none.
+        /// </summary>
+        public static T GetViewStateValue<T>(StateBag viewState, string key, T defaultValue)
+        {
+            object value = viewState[key];
+            return value == null ? defaultValue : (T)value;
+        }
+
+        /// <summary>
+        /// Keeps a value in the view state; the default is not kept.
+        /// </summary>
+        public static void SetViewStateValue<T>(StateBag viewState, string key, T value, T defaultValue)
+        {
+            if (Equals(value, defaultValue))
+            {
+                viewState.Remove(key);
+            }
+            else
+            {
+                viewState[key] = value;
+            }
+        }
+    }
+
+    public static class SecurityUtility
+    {
+        public static void RunWithElevatedPrivileges(SPSecurity.CodeToRunElevated code)
+        {
+            SPSecurity.RunWithElevatedPrivileges(code);
+        }
+
+        /// <summary>
+        /// Runs code with the list as the elevated identity opens it.
+        /// </summary>
+        public static void RunWithElevatedPrivileges(SPList list, Action<SPList> code)
+        {
+            SPSecurity.RunWithElevatedPrivileges(delegate
+            {
+                using (SPSite site = new SPSite(list.ParentWeb.Site.ID))
+                {
+                    using (SPWeb web = site.OpenWeb(list.ParentWeb.ID))
+                    {
+                        code(web.Lists[list.ID]);
+                    }
+                }
+            });
+        }
+    }
+
+    public static class BrowserCompatibility
+    {
+        /// <summary>
+        /// Whether the request comes from Internet Explorer 6.
+        /// </summary>
+        public static bool IsIE6(HttpContext context)
+        {
+            HttpBrowserCapabilities browser = context.Request.Browser;
+            return browser != null && browser.Browser == "IE" && browser.MajorVersion == 6;
+        }
     }
 
     public static class ResourceUtility

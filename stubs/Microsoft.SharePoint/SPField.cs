@@ -120,6 +120,16 @@ namespace Microsoft.SharePoint
             set { schema.SetElementValue("Default", string.IsNullOrEmpty(value) ? null : value); }
         }
 
+        public string ValidationFormula
+        {
+            get { return (string)schema.Element("Validation"); }
+        }
+
+        public string ValidationMessage
+        {
+            get { return (string)schema.Elements("Validation").Attributes("Message").FirstOrDefault(); }
+        }
+
         public bool Required
         {
             get { return GetBool("Required"); }

@@ -163,6 +163,11 @@ namespace Microsoft.SharePoint
             }
         }
 
+        public SPList GetList(Guid uniqueID, bool fetchMetadata)
+        {
+            return this[uniqueID];
+        }
+
         public SPList TryGetList(string title)
         {
             return lists.FirstOrDefault(l => l.Title == title);
@@ -219,6 +224,17 @@ namespace Microsoft.SharePoint
         public string ServerRelativeUrl { get; private set; }
 
         public SPListItem Item { get; private set; }
+
+        public System.Collections.Hashtable Properties
+        {
+            get { return properties; }
+        }
+
+        public void Update()
+        {
+        }
+
+        readonly System.Collections.Hashtable properties = new System.Collections.Hashtable();
     }
 
     public class SPException : Exception

@@ -10,6 +10,8 @@ namespace Microsoft.SharePoint
         {
             { "multipages_gip_add", "Add >" },
             { "multipages_gip_remove", "< Remove" },
+            { "InvalidQueryString", "The query string parameter {0} is missing or not valid." },
+            { "lstsetng_settings", "List Settings" },
         };
 
         public static string GetString(string name, params object[] values)

@@ -1,7 +1,7 @@
 // Stand-in for SharePoint's site collections (Microsoft.SharePoint.SPSite, SPSiteCollection),
 // not the real product: the site collections of farm.xml, held in memory by their web
-// application, each with its root web and the web's lists, users (from the settings file) and
-// content types; new SPSite(url) opens the one that holds the URL.
+// application, each with its root web and the web's lists, users (from the settings file),
+// content types, property bag and files; new SPSite(url) opens the one that holds the URL.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +33,14 @@ namespace Microsoft.SharePoint
         /// </summary>
         public SPSite(string requestUrl)
             : this(Find(requestUrl, true))
+        {
+        }
+
+        /// <summary>
+        /// Opens the site collection of that id.
+        /// </summary>
+        public SPSite(Guid id)
+            : this(SPWebService.ContentService.WebApplications.SelectMany(a => a.Sites).First(s => s.ID == id))
         {
         }
 
@@ -68,6 +76,14 @@ namespace Microsoft.SharePoint
         public SPFeatureCollection Features
         {
             get { return features; }
+        }
+
+        /// <summary>
+        /// The absolute URL of a server-relative one.
+        /// </summary>
+        public string MakeFullUrl(string strUrl)
+        {
+            return new Uri(new Uri(url), strUrl).ToString();
         }
 
         public SPWeb OpenWeb()
@@ -145,6 +161,8 @@ namespace Microsoft.SharePoint
         readonly SPListCollection lists;
         readonly SPUserCollection allUsers = new SPUserCollection();
         readonly SPContentTypeCollection contentTypes = new SPContentTypeCollection();
+        readonly SPPropertyBag properties = new SPPropertyBag();
+        internal readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
 
         internal SPWeb(SPSite site, string url, string serverRelativeUrl, string title)
         {
@@ -174,6 +192,54 @@ namespace Microsoft.SharePoint
         public SPListCollection Lists
         {
             get { return lists; }
+        }
+
+        /// <summary>
+        /// The stand-in's site collections hold their root web alone.
+        /// </summary>
+        public bool IsRootWeb
+        {
+            get { return true; }
+        }
+
+        public bool AllowUnsafeUpdates { get; set; }
+
+        /// <summary>
+        /// The web's property bag, held in memory for the host's lifetime.
+        /// </summary>
+        public SPPropertyBag Properties
+        {
+            get { return properties; }
+        }
+
+        /// <summary>
+        /// The stand-in has no identities: every user has every permission.
+        /// </summary>
+        public bool DoesUserHavePermissions(SPBasePermissions permissionMask)
+        {
+            return true;
+        }
+
+        public void Update()
+        {
+        }
+
+        /// <summary>
+        /// The file at a server-relative URL, which need not exist yet.
+        /// </summary>
+        public SPFile GetFile(string strUrl)
+        {
+            return new SPFile(this, strUrl);
+        }
+
+        public string GetFileAsString(string strUrl)
+        {
+            byte[] content;
+            if (!files.TryGetValue(strUrl, out content))
+            {
+                throw new FileNotFoundException("No file is at " + strUrl);
+            }
+            return System.Text.Encoding.UTF8.GetString(content);
         }
 
         /// <summary>
@@ -219,6 +285,51 @@ namespace Microsoft.SharePoint
 
 namespace Microsoft.SharePoint
 {
+    [Flags]
+    public enum SPBasePermissions : long
+    {
+        ViewFormPages = 0x1000
+    }
+
+    /// <summary>
+    /// A property bag; Update() keeps nothing more, the bag being the web's own in memory.
+    /// </summary>
+    public class SPPropertyBag : System.Collections.Specialized.StringDictionary
+    {
+        public void Update()
+        {
+        }
+    }
+
+    /// <summary>
+    /// A file of a web, kept in memory by its URL.
+    /// </summary>
+    public class SPFile
+    {
+        readonly SPWeb web;
+        readonly string url;
+        byte[] content;
+
+        internal SPFile(SPWeb web, string url)
+        {
+            this.web = web;
+            this.url = url;
+        }
+
+        public void SaveBinary(byte[] file)
+        {
+            content = file;
+        }
+
+        public void Update()
+        {
+            if (content != null)
+            {
+                web.files[url] = content;
+            }
+        }
+    }
+
     public class SPContentType
     {
         readonly SPFieldCollection fields = new SPFieldCollection();

@@ -1,5 +1,5 @@
-// Stand-in for SharePoint's utilities (Microsoft.SharePoint.Utilities.SPUtility), not the real
-// product: the one rule that the product asks of it.
+// Stand-in for SharePoint's utilities (Microsoft.SharePoint.Utilities.SPUtility, SPHttpUtility),
+// not the real product: the rule and the encoding that the product asks of them.
 namespace Microsoft.SharePoint.Utilities
 {
     public static class SPUtility
@@ -11,6 +11,18 @@ namespace Microsoft.SharePoint.Utilities
         {
             SPFieldLookup lookup = field as SPFieldLookup;
             return lookup != null && !lookup.IsDependentLookup;
+        }
+    }
+
+    public static class SPHttpUtility
+    {
+        /// <summary>
+        /// A value as a query string value: a Guid in braces, URL-encoded.
+        /// </summary>
+        public static string UrlKeyValueEncode(object keyOrValueToEncode)
+        {
+            object value = keyOrValueToEncode is System.Guid ? ((System.Guid)keyOrValueToEncode).ToString("B") : keyOrValueToEncode;
+            return System.Web.HttpUtility.UrlEncode(System.Convert.ToString(value));
         }
     }
 }

@@ -19,7 +19,8 @@
        SPField[] fields = list.Fields.Cast<SPField>().Where(f => !f.Hidden).ToArray(); %>
     <h2><%= HttpUtility.HtmlEncode(list.Title) %></h2>
     <p><a id="NewItem" href="<%= list.DefaultNewFormUrl %>">New item</a>
-        <a id="ListSettings" href="listedit.aspx?List=<%= list.ID.ToString("B") %>">List settings</a></p>
+        <a id="ListSettings" href="listedit.aspx?List=<%= list.ID.ToString("B") %>">List settings</a>
+        <a id="CommonExample" href="commonexample.aspx?List=<%= list.ID.ToString("B") %>">Common library example</a></p>
     <table id="Items" border="1" cellpadding="4">
         <tr><% foreach (SPField field in fields) { %><th><%= HttpUtility.HtmlEncode(field.Title) %></th><% } %><th></th></tr>
         <% foreach (SPListItem item in list.GetItems(new SPQuery())) { %>

@@ -1,7 +1,7 @@
 // Stand-in for SharePoint's column-editor parts (Microsoft.SharePoint.WebControls: IFieldEditor,
-// InputFormSection, InputFormControl, EncodedLiteral, GroupedItemPicker), not the real product:
-// plain WebForms controls. The grouped item picker moves options between a candidate and a result
-// list with its buttons and posts the result list's values, in order.
+// InputFormSection, InputFormControl, InputFormTextBox, EncodedLiteral, GroupedItemPicker), not
+// the real product: plain WebForms controls. The grouped item picker moves options between a
+// candidate and a result list with its buttons and posts the result list's values, in order.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,11 +34,17 @@ namespace Microsoft.SharePoint.WebControls
 
         public string Description { get; set; }
 
+        /// <summary>
+        /// A collapsed section shows its title alone until it is opened.
+        /// </summary>
+        public bool Collapsed { get; set; }
+
         protected override void Render(HtmlTextWriter writer)
         {
-            writer.Write("<fieldset class=\"ms-inputformsection\" id=\"{0}\"><legend>{1}</legend><div class=\"ms-descriptiontext\">{2}</div>", ClientID, HttpUtility.HtmlEncode(Title), HttpUtility.HtmlEncode(Description));
+            writer.Write("<fieldset class=\"ms-inputformsection\" id=\"{0}\"><legend onclick=\"this.parentNode.lastChild.style.display = ''\">{1}</legend><div class=\"ms-descriptiontext\">{2}</div><div{3}>",
+                ClientID, HttpUtility.HtmlEncode(Title), HttpUtility.HtmlEncode(Description), Collapsed ? " style=\"display:none\"" : "");
             RenderChildren(writer);
-            writer.Write("</fieldset>");
+            writer.Write("</div></fieldset>");
         }
     }
 
@@ -56,6 +62,10 @@ namespace Microsoft.SharePoint.WebControls
             RenderChildren(writer);
             writer.Write("</div>");
         }
+    }
+
+    public class InputFormTextBox : TextBox
+    {
     }
 
     public class EncodedLiteral : Literal
