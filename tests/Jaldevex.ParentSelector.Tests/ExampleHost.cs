@@ -25,15 +25,14 @@ namespace Jaldevex.ParentSelector.Tests
         internal ExampleHost(string hostDir)
         {
             HostDir = hostDir;
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            port = FreePort();
+            LdapPort = FreePort();
 
             ProcessStartInfo start = new ProcessStartInfo("bash", Path.Combine(RepoRoot(), "example/run"));
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.EnvironmentVariables["PORT"] = port.ToString();
+            start.EnvironmentVariables["LDAP_PORT"] = LdapPort.ToString();
             start.EnvironmentVariables["HOST_DIR"] = hostDir;
             start.EnvironmentVariables["NO_BUILD"] = "1";
             process = Process.Start(start);
@@ -54,6 +53,20 @@ namespace Jaldevex.ParentSelector.Tests
         }
 
         public string HostDir { get; private set; }
+
+        /// <summary>
+        /// The port of the host's directory server.
+        /// </summary>
+        public int LdapPort { get; private set; }
+
+        static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int free = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return free;
+        }
 
         public string BaseUrl
         {

@@ -271,7 +271,7 @@ namespace Jaldevex.ParentSelectorCommon.AD
                     PropertyValueCollection property = m_entry.Properties[c_sADProperty_MSDSUserAccountControlComputed];
                     if ((property != null) && (null != property.Value))
                     {
-                        num = (int) property.Value;
+                        num = Convert.ToInt32(property.Value);
                     }
                 }
                 return ((UserAccountFlag) num);
@@ -288,7 +288,7 @@ namespace Jaldevex.ParentSelectorCommon.AD
                 // that was not found.
                 if ((IsInitialized) && (((property = m_entry.Properties[c_sADProperty_UserAccountControl]) != null) && (null != property.Value)))
                 {
-                    num = (int) property.Value;
+                    num = Convert.ToInt32(property.Value);
                 }
                 return (UserAccountFlag) num;
             }
