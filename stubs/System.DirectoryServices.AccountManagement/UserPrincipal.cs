@@ -21,14 +21,11 @@ namespace System.DirectoryServices.AccountManagement
     {
         public PrincipalContext(ContextType contextType, string name, string container, string userName, string password)
         {
-            ContextType = contextType;
             Name = name;
             Container = container;
             UserName = userName;
             Password = password;
         }
-
-        public ContextType ContextType { get; private set; }
 
         public string Name { get; private set; }
 

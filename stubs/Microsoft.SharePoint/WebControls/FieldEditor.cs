@@ -110,20 +110,28 @@ namespace Microsoft.SharePoint.WebControls
             }
         }
 
+        /// <summary>
+        /// The moving script runs at the end of the form, once the lists and buttons are there.
+        /// </summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Page.ClientScript.RegisterStartupScript(typeof(GroupedItemPicker), ClientID, string.Format("(function () {{ var c = document.getElementById('{0}'), r = document.getElementById('{1}'), h = document.getElementById('{2}');"
+                + " function keep() {{ var v = []; for (var i = 0; i < r.options.length; i++) v.push(r.options[i].value); h.value = v.join(';#'); return false; }}"
+                + " function move(f, t) {{ for (var i = 0; i < f.options.length;) {{ var o = f.options[i]; if (o.selected) {{ f.removeChild(o); o.selected = false; t.appendChild(o); }} else i++; }} return keep(); }}"
+                + " function shift(d) {{ var i = r.selectedIndex, j = i + d; if (i < 0 || j < 0 || j >= r.options.length) return false; var o = r.options[i]; r.removeChild(o); r.insertBefore(o, r.options[j] || null); return keep(); }}"
+                + " document.getElementById('{3}').onclick = function () {{ return move(c, r); }}; document.getElementById('{4}').onclick = function () {{ return move(r, c); }};"
+                + " document.getElementById('{5}').onclick = function () {{ return shift(-1); }}; document.getElementById('{6}').onclick = function () {{ return shift(1); }}; }})();",
+                NamingContainer.FindControl(CandidateControlId).ClientID, NamingContainer.FindControl(ResultControlId).ClientID, ClientID,
+                NamingContainer.FindControl(AddButtonId).ClientID, NamingContainer.FindControl(RemoveButtonId).ClientID,
+                NamingContainer.FindControl(MoveUpButtonId).ClientID, NamingContainer.FindControl(MoveDownButtonId).ClientID), true);
+        }
+
         protected override void Render(HtmlTextWriter writer)
         {
             HtmlSelect result = (HtmlSelect)NamingContainer.FindControl(ResultControlId);
             writer.Write("<input type=\"hidden\" name=\"{0}\" id=\"{1}\" value=\"{2}\"/>", UniqueID, ClientID,
                 HttpUtility.HtmlAttributeEncode(string.Join(";#", result.Items.Cast<ListItem>().Select(i => i.Value).ToArray())));
-            writer.Write("<script type=\"text/javascript\">(function () {{ var c = document.getElementById('{0}'), r = document.getElementById('{1}'), h = document.getElementById('{2}');"
-                + " function keep() {{ var v = []; for (var i = 0; i < r.options.length; i++) v.push(r.options[i].value); h.value = v.join(';#'); return false; }}"
-                + " function move(f, t) {{ for (var i = 0; i < f.options.length;) {{ var o = f.options[i]; if (o.selected) {{ f.removeChild(o); o.selected = false; t.appendChild(o); }} else i++; }} return keep(); }}"
-                + " function shift(d) {{ var i = r.selectedIndex, j = i + d; if (i < 0 || j < 0 || j >= r.options.length) return false; var o = r.options[i]; r.removeChild(o); r.insertBefore(o, r.options[j] || null); return keep(); }}"
-                + " document.getElementById('{3}').onclick = function () {{ return move(c, r); }}; document.getElementById('{4}').onclick = function () {{ return move(r, c); }};"
-                + " document.getElementById('{5}').onclick = function () {{ return shift(-1); }}; document.getElementById('{6}').onclick = function () {{ return shift(1); }}; }})();</script>",
-                ((Control)NamingContainer.FindControl(CandidateControlId)).ClientID, result.ClientID, ClientID,
-                NamingContainer.FindControl(AddButtonId).ClientID, NamingContainer.FindControl(RemoveButtonId).ClientID,
-                NamingContainer.FindControl(MoveUpButtonId).ClientID, NamingContainer.FindControl(MoveDownButtonId).ClientID);
         }
     }
 }

@@ -18,20 +18,11 @@ namespace Microsoft.SharePoint.WebControls
 {
     public class PickerEntity
     {
-        public PickerEntity()
-        {
-            EntityData = new Hashtable();
-        }
-
         public string Key { get; set; }
 
         public string DisplayText { get; set; }
 
-        public string Description { get; set; }
-
         public bool IsResolved { get; set; }
-
-        public Hashtable EntityData { get; set; }
     }
 
     public class EntityEditorWithPicker : Control, INamingContainer
