@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.SharePoint;
@@ -289,6 +290,23 @@ namespace Jaldevex.ParentSelectorCommon
             FilterParam param = new FilterParam();
             param.ViewId = viewId;
             return GetFilterQuery(web, list, field, param);
+        }
+
+        /// <summary>
+        /// Hands each item that the column offers, its ID and display text, to the code: the
+        /// lookup list's items by the filter query, with the column's view filter.
+        /// </summary>
+        internal void GetOfferedItems(Action<string, string> code)
+        {
+            OpenLookupWeb(this, delegate(SPWeb web, SPList list, SPField field)
+            {
+                FilterParam param = new FilterParam();
+                param.ViewId = ListViewFilter;
+                foreach (SPListItem item in list.GetItems(GetFilterQuery(web, list, field, param)))
+                {
+                    code(item.ID.ToString(CultureInfo.InvariantCulture), Convert.ToString(item[field.InternalName], CultureInfo.InvariantCulture));
+                }
+            });
         }
 
         /// <summary>

@@ -32,14 +32,9 @@ namespace Jaldevex.ParentSelectorCommon
                 _dropDown = new DropDownList();
                 _dropDown.ID = "Lookup";
                 _dropDown.Items.Add(new ListItem("(None)", ""));
-                CommonLookupField.OpenLookupWeb(lookupField, delegate(SPWeb web, SPList list, SPField field)
+                lookupField.GetOfferedItems(delegate(string id, string text)
                 {
-                    CommonLookupField.FilterParam param = new CommonLookupField.FilterParam();
-                    param.ViewId = lookupField.ListViewFilter;
-                    foreach (SPListItem item in list.GetItems(lookupField.GetFilterQuery(web, list, field, param)))
-                    {
-                        _dropDown.Items.Add(new ListItem(Convert.ToString(item[field.InternalName], CultureInfo.InvariantCulture), item.ID.ToString(CultureInfo.InvariantCulture)));
-                    }
+                    _dropDown.Items.Add(new ListItem(text, id));
                 });
                 if (current != null && _dropDown.Items.FindByValue(current.LookupId.ToString(CultureInfo.InvariantCulture)) != null)
                 {

@@ -31,14 +31,9 @@ namespace Jaldevex.ParentSelectorCommon
                 _picker = new CommonGroupedItemPicker();
                 _picker.ID = "Picker";
                 Controls.Add(_picker);
-                CommonLookupField.OpenLookupWeb(lookupField, delegate(SPWeb web, SPList list, SPField field)
+                lookupField.GetOfferedItems(delegate(string id, string text)
                 {
-                    CommonLookupField.FilterParam param = new CommonLookupField.FilterParam();
-                    param.ViewId = lookupField.ListViewFilter;
-                    foreach (SPListItem item in list.GetItems(lookupField.GetFilterQuery(web, list, field, param)))
-                    {
-                        _picker.AddChoice(item.ID.ToString(CultureInfo.InvariantCulture), Convert.ToString(item[field.InternalName], CultureInfo.InvariantCulture), "", "");
-                    }
+                    _picker.AddChoice(id, text, "", "");
                 });
                 foreach (SPFieldLookupValue value in current)
                 {
