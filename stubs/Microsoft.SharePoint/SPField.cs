@@ -423,13 +423,10 @@ namespace Microsoft.SharePoint
 
     public class SPUser
     {
-        internal SPUser(int id, string name)
+        internal SPUser(string name)
         {
-            ID = id;
             Name = name;
         }
-
-        public int ID { get; private set; }
 
         public string Name { get; private set; }
 
@@ -456,7 +453,7 @@ namespace Microsoft.SharePoint
 
         public SPUser User
         {
-            get { return new SPUser(LookupId, LookupValue); }
+            get { return new SPUser(LookupValue); }
         }
     }
 
@@ -480,11 +477,6 @@ namespace Microsoft.SharePoint
         public SPList List
         {
             get { return list; }
-        }
-
-        public int Count
-        {
-            get { return schemas.Count; }
         }
 
         /// <summary>

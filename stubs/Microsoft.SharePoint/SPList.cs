@@ -78,11 +78,6 @@ namespace Microsoft.SharePoint
             get { return views; }
         }
 
-        public SPView DefaultView
-        {
-            get { return views[0]; }
-        }
-
         public SPFolder RootFolder
         {
             get { return rootFolder; }

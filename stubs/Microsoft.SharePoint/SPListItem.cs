@@ -185,11 +185,6 @@ namespace Microsoft.SharePoint
             get { return items[index]; }
         }
 
-        public SPList List
-        {
-            get { return list; }
-        }
-
         /// <summary>
         /// A new item in the root folder; it is stored by its Update().
         /// </summary>

@@ -80,7 +80,7 @@ namespace Microsoft.SharePoint.Administration
                 SPSite newSite = new SPSite(new Guid((string)site.Attribute("Id")), url.GetLeftPart(UriPartial.Authority) + relativeUrl.TrimEnd('/'), relativeUrl, (string)site.Attribute("Title"));
                 foreach (XElement user in site.Elements("User"))
                 {
-                    SPUser siteUser = new SPUser(newSite.RootWeb.AllUsers.Count + 1, (string)user.Attribute("Name"));
+                    SPUser siteUser = new SPUser((string)user.Attribute("Name"));
                     siteUser.LoginName = (string)user.Attribute("Login");
                     siteUser.IsSiteAdmin = (bool?)user.Attribute("SiteAdmin") ?? false;
                     siteUser.IsDomainGroup = (bool?)user.Attribute("DomainGroup") ?? false;

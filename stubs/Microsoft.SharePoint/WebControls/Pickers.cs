@@ -44,14 +44,6 @@ namespace Microsoft.SharePoint.WebControls
 
         public string ErrorMessage { get; private set; }
 
-        /// <summary>
-        /// The entries of the editor, resolved or not.
-        /// </summary>
-        public ArrayList Entities
-        {
-            get { return entities; }
-        }
-
         public ArrayList ResolvedEntities
         {
             get { return new ArrayList(entities.Cast<PickerEntity>().Where(e => e.IsResolved).ToList()); }
@@ -249,7 +241,6 @@ namespace Microsoft.SharePoint.WebControls
         {
             QueryControl = queryControl;
             ResultControl = resultControl;
-            EditorControl = editorControl;
             queryControl.PickerDialog = this;
             resultControl.PickerDialog = this;
         }
@@ -257,8 +248,6 @@ namespace Microsoft.SharePoint.WebControls
         public SimpleQueryControl QueryControl { get; private set; }
 
         public TableResultControl ResultControl { get; private set; }
-
-        public EntityEditorWithPicker EditorControl { get; private set; }
 
         public string CustomProperty { get; set; }
 
