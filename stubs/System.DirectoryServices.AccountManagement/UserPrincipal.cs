@@ -3,6 +3,7 @@
 // Mono's System.DirectoryServices against an LDAP server: a user is the entry whose sAMAccountName
 // is the identity, and the account's state is read from and written to the directory attributes
 // of Active Directory (userAccountControl, lockoutTime, badPwdCount, pwdLastSet, badPasswordTime).
+using System.Collections.Generic;
 using System.Globalization;
 
 namespace System.DirectoryServices.AccountManagement
@@ -35,15 +36,38 @@ namespace System.DirectoryServices.AccountManagement
 
         public string Password { get; private set; }
 
-        internal DirectoryEntry Open(string distinguishedName, string userName, string password)
+        /// <summary>
+        /// Mono's directory client can end the process when it closes a connection, on Dispose or
+        /// when the garbage collector finalizes it (a race in Novell.Directory.Ldap's shutdown). So
+        /// every entry and searcher of this replacement is kept, its connection open, for the
+        /// process's lifetime.
+        /// </summary>
+        static readonly List<object> kept = new List<object>();
+
+        static T Keep<T>(T connected)
         {
-            return new OpenEntry("LDAP://" + Name + "/" + distinguishedName, userName, password);
+            lock (kept)
+            {
+                kept.Add(connected);
+            }
+            return connected;
         }
 
         /// <summary>
-        /// Mono's directory client fails now and then when it closes a connection (a race in
-        /// Novell.Directory.Ldap's shutdown that ends the process), so the entries of this
-        /// replacement leave their connection open.
+        /// The entry of a distinguished name, as the context's account sees it.
+        /// </summary>
+        internal DirectoryEntry Open(string distinguishedName)
+        {
+            return Keep(new OpenEntry("LDAP://" + Name + "/" + distinguishedName, UserName, Password));
+        }
+
+        internal DirectorySearcher Search(string filter)
+        {
+            return Keep(new DirectorySearcher(Open(Container), filter));
+        }
+
+        /// <summary>
+        /// A kept entry, which its users' Dispose leaves open.
         /// </summary>
         sealed class OpenEntry : DirectoryEntry
         {
@@ -88,17 +112,13 @@ namespace System.DirectoryServices.AccountManagement
         /// </summary>
         public static UserPrincipal FindByIdentity(PrincipalContext context, string identityValue)
         {
-            // The searcher is left undisposed, as the entries are, for its connection's sake.
-            DirectorySearcher searcher = new DirectorySearcher(context.Open(context.Container, context.UserName, context.Password), "(sAMAccountName=" + Escape(identityValue) + ")");
+            SearchResult result = context.Search("(sAMAccountName=" + Escape(identityValue) + ")").FindOne();
+            if (result == null)
             {
-                SearchResult result = searcher.FindOne();
-                if (result == null)
-                {
-                    return null;
-                }
-                string distinguishedName = result.Path.Substring(result.Path.IndexOf('/', "ldap://".Length) + 1);
-                return new UserPrincipal(context, context.Open(distinguishedName, context.UserName, context.Password));
+                return null;
             }
+            string distinguishedName = result.Path.Substring(result.Path.IndexOf('/', "ldap://".Length) + 1);
+            return new UserPrincipal(context, context.Open(distinguishedName));
         }
 
         public object GetUnderlyingObject()
@@ -163,21 +183,15 @@ namespace System.DirectoryServices.AccountManagement
         }
 
         /// <summary>
-        /// Sets a new password once the user binds with the old one.
+        /// Sets a new password once the old one is the stored one. It is compared rather than
+        /// bound with: under load, Mono's directory client crashed the host around failed binds.
         /// </summary>
         public void ChangePassword(string oldPassword, string newPassword)
         {
-            try
+            entry.RefreshCache(new[] { "userPassword" });
+            if (Text("userPassword") != oldPassword)
             {
-                string distinguishedName = entry.Path.Substring(("LDAP://" + context.Name + "/").Length);
-                using (DirectoryEntry asUser = context.Open(distinguishedName, distinguishedName, oldPassword))
-                {
-                    asUser.RefreshCache(new[] { "cn" });
-                }
-            }
-            catch (Exception ex)
-            {
-                throw new PasswordException("The specified network password is not correct. " + ex.Message);
+                throw new PasswordException("The specified network password is not correct.");
             }
             SetPassword(newPassword);
         }

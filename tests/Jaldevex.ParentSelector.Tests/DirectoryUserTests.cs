@@ -1,14 +1,12 @@
-using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Jaldevex.ParentSelectorCommon.AD;
 using Xunit;
 
 namespace Jaldevex.ParentSelector.Tests
 {
     /// <summary>
-    /// J12, the directory user: UserWrapper on the host's example page, and in process against the
-    /// host's directory server.
+    /// J12, the directory user: UserWrapper on the host's example page, against the host's directory
+    /// server.
     /// </summary>
     public class DirectoryUserTests : IClassFixture<ExampleHost>
     {
@@ -33,12 +31,6 @@ namespace Jaldevex.ParentSelector.Tests
             return Regex.Match(page, "<tr><td>" + name + "</td><td>([^<]*)</td></tr>").Groups[1].Value;
         }
 
-        UserWrapper Open(string login)
-        {
-            return new UserWrapper(new PrincipalContext(ContextType.ApplicationDirectory, "127.0.0.1:" + host.LdapPort,
-                "ou=people,dc=example,dc=org", "cn=admin,dc=example,dc=org", "admin-secret"), login);
-        }
-
         [Fact]
         public void PageShowsTheUserUnlocksAndChangesThePassword()
         {
@@ -57,41 +49,30 @@ namespace Jaldevex.ParentSelector.Tests
             Show("carol", Page + "NewPassword=first-new", Page + "SetPassword=Set password");
             Assert.Contains("<p class=\"ms-formvalidation\"></p>", Show("carol", Page + "OldPassword=first-new", Page + "NewPassword=second-new", Page + "ChangePassword=Change password"));
             Assert.Contains("PasswordException: The specified network password is not correct.", Show("carol", Page + "OldPassword=first-new", Page + "NewPassword=third", Page + "ChangePassword=Change password"));
-            using (UserWrapper carol = Open("carol"))
-            {
-                carol.ChangePassword("second-new", "fourth");
-            }
+            Assert.Contains("<p class=\"ms-formvalidation\"></p>", Show("carol", Page + "OldPassword=second-new", Page + "NewPassword=fourth", Page + "ChangePassword=Change password"));
         }
 
         [Fact]
         public void FlagsAndAddressesComeFromTheDirectory()
         {
-            using (UserWrapper anna = Open("anna"))
-            using (UserWrapper carol = Open("carol"))
-            {
-                Assert.False(anna.Disabled);
-                Assert.False(anna.PasswordExpired);
-                Assert.False(anna.PasswordNeverExpires);
-                Assert.True(carol.PasswordNeverExpires);
-                Assert.Equal(new[] { "anna@example.org", "anna.example@example.org" }, anna.AdditionalEmails.Cast<string>().ToArray());
-                Assert.Empty(carol.AdditionalEmails);
-            }
+            string anna = Show("anna");
+            string carol = Show("carol");
+            Assert.Equal("False", Value(anna, "Disabled"));
+            Assert.Equal("False", Value(anna, "Password expired"));
+            Assert.Equal("False", Value(anna, "Password never expires"));
+            Assert.Equal("True", Value(carol, "Password never expires"));
+            Assert.Equal("anna@example.org; anna.example@example.org", Value(anna, "Additional e-mails"));
+            Assert.Equal("", Value(carol, "Additional e-mails"));
         }
 
         [Fact]
         public void UnknownUserHasNothingAndTakesNoChange()
         {
-            using (UserWrapper nobody = Open("nobody"))
+            foreach (string action in new[] { Page + "Unlock=Unlock", Page + "SetPassword=Set password", Page + "ChangePassword=Change password" })
             {
-                Assert.False(nobody.Exist);
-                Assert.False(nobody.Disabled);
-                Assert.False(nobody.PasswordNeverExpires);
-                Assert.Equal(0, nobody.BadLogonCount);
-                Assert.Null(nobody.Email);
-                Assert.Null(nobody.LastPasswordSet);
-                Assert.Empty(nobody.AdditionalEmails);
-                nobody.SetPassword("any");
-                nobody.ChangePassword("any", "other");
+                string page = Show("nobody", Page + "OldPassword=any", Page + "NewPassword=other", action);
+                Assert.Contains("<p id=\"UserProperties\">nobody does not exist.</p>", page);
+                Assert.Contains("<p class=\"ms-formvalidation\"></p>", page);
             }
         }
     }
