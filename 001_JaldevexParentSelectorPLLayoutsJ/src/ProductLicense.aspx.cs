@@ -12,6 +12,8 @@ using System.Data.SqlClient;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
+using Microsoft.SharePoint.Utilities;
+using Microsoft.SharePoint.WebPartPages;
 using System.Security.Cryptography;
 using System.Text;
 using System.Net.Mail;

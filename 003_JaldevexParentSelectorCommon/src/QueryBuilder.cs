@@ -5,6 +5,7 @@ using System.Web;
 using System.DirectoryServices;
 
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.Administration;
 
 namespace Jaldevex.ParentSelectorCommon

@@ -9,6 +9,7 @@ using System.Web.UI.HtmlControls;
 using System.Xml.XPath;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
+using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.WebControls;
 using Jaldevex.ParentSelectorCommon;
 using Microsoft.SharePoint.Administration;

@@ -1,6 +1,7 @@
 using Microsoft.SharePoint;
 using System.Web.UI;
 using Microsoft.SharePoint.WebControls;
+using Microsoft.SharePoint.WebPartPages;
 using Jaldevex.ParentSelector;
 using Jaldevex.ParentSelectorCommon;
 

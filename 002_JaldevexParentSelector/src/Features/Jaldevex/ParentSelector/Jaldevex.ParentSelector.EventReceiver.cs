@@ -3,6 +3,8 @@ using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using Microsoft.SharePoint.Utilities;
+using Microsoft.SharePoint.Security;
 
 namespace Jaldevex.ParentSelector.Features.Jaldevex.ParentSelector
 {
