@@ -270,9 +270,19 @@ namespace Jaldevex.ParentSelectorCommon
             }
             SPQuery query = QueryBuilder.BuildDocumentQuery(list, folder, DocumentViewMode);
 
-            if (param != null && !string.IsNullOrEmpty(param.ViewId))
+            AppendViewFilter(query, list, param == null ? null : param.ViewId);
+            QueryBuilder.AppendQueryOrder(query, field, true);
+            return query;
+        }
+
+        /// <summary>
+        /// Adds the filter of the list's view of that id, if any, to the query's conditions.
+        /// </summary>
+        internal static void AppendViewFilter(SPQuery query, SPList list, string viewId)
+        {
+            if (!string.IsNullOrEmpty(viewId))
             {
-                SPView view = list.Views[new Guid(param.ViewId)];
+                SPView view = list.Views[new Guid(viewId)];
                 XElement where = view == null ? null : XElement.Parse("<Query>" + view.Query + "</Query>").Element("Where");
                 if (where != null && where.HasElements)
                 {
@@ -280,8 +290,6 @@ namespace Jaldevex.ParentSelectorCommon
                     QueryBuilder.AppendQueryOperandToQuery(query, operand, QueryBuilder.ArithmeticOperator.And);
                 }
             }
-            QueryBuilder.AppendQueryOrder(query, field, true);
-            return query;
         }
 
         [Obsolete("User GetFilterQuery( SPWeb, SPList, SPField, FilterParam) instead.")]
@@ -318,6 +326,7 @@ namespace Jaldevex.ParentSelectorCommon
             pickerData.FieldName = LookupField;
             pickerData.ShowFields = ShowFields;
             pickerData.RowLimit = RowLimit;
+            pickerData.ViewId = ListViewFilter;
             OpenLookupWeb(this, delegate(SPWeb web, SPList list, SPField field)
             {
                 pickerData.WebId = web.ID;

@@ -6,8 +6,8 @@ namespace Jaldevex.ParentSelectorCommon
 {
     /// <summary>
     /// What the picker dialog of a lookup column needs: the list, its display column, the columns
-    /// shown and the conditions the items offered must meet. It travels serialised as the
-    /// picker's custom property.
+    /// shown, and the conditions and view filter that the items offered must meet. It travels
+    /// serialised as the picker's custom property.
     /// </summary>
     [Serializable]
     public class CommonLookupPickerData
@@ -30,6 +30,7 @@ namespace Jaldevex.ParentSelectorCommon
         public Guid WebId { get; set; }
         public Guid ListId { get; set; }
         public int RowLimit { get; set; }
+        public string ViewId { get; set; }
         public List<FilterCondition> FilterConditions { get; set; }
 
         /// <summary>
@@ -51,6 +52,7 @@ namespace Jaldevex.ParentSelectorCommon
                 SPField field = Utility.GetFieldByInternalName(list.Fields, condition.FieldName);
                 QueryBuilder.AppendQueryOperandToQuery(query, QueryBuilder.BuildQueryOperand(field, condition.Value, condition.Operator), QueryBuilder.ArithmeticOperator.And);
             }
+            CommonLookupField.AppendViewFilter(query, list, ViewId);
         }
     }
 }

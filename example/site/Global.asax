@@ -6,7 +6,8 @@
 <script runat="server">
     // Start-up of the example host: reads the farm settings and activates the product's feature
     // on each site collection, as an administrator does after deploying the solution; makes
-    // the example list with its Parent Selector columns and a standard lookup on the first root
+    // the example list with its Parent Selector columns, a standard lookup and a filtered view,
+    // and a document library with folders, files and a Parent Selector column, on the first root
     // site.
     void Application_Start(object sender, EventArgs e)
     {
@@ -27,6 +28,20 @@
                 AddParentSelector(list, "Parent (dialog)", true, false);
                 AddParentSelector(list, "Related", false, true);
                 list.Fields.AddLookup("Standard parent", list.ID, false);
+                list.Views.Add("Top level", null, "<Where><IsNull><FieldRef Name=\"Parent\" /></IsNull></Where>", 30, true, false);
+
+                SPList library = web.Lists[web.Lists.Add("Documents", "", SPListTemplateType.DocumentLibrary)];
+                AddParentSelector(library, "Parent", false, false);
+                SPListItem folder = library.Items.Add(library.RootFolder.ServerRelativeUrl, SPFileSystemObjectType.Folder, "Folder");
+                folder.Update();
+                SPListItem inner = library.Items.Add(folder.Folder.ServerRelativeUrl, SPFileSystemObjectType.Folder, "Inner");
+                inner.Update();
+                foreach (SPFolder parent in new[] { library.RootFolder, folder.Folder, inner.Folder })
+                {
+                    SPListItem file = library.Items.Add(parent.ServerRelativeUrl, SPFileSystemObjectType.File, "File.txt");
+                    file["Title"] = (parent.Item == null ? "Top" : parent.Item.Title) + " file";
+                    file.Update();
+                }
             }
         });
     }

@@ -206,6 +206,17 @@ namespace Microsoft.SharePoint
         {
             get { return Find(v => v.ID == id); }
         }
+
+        /// <summary>
+        /// A new view of the list; the stand-in keeps its name and query, which is all that a
+        /// view's filter needs.
+        /// </summary>
+        public SPView Add(string strViewName, System.Collections.Specialized.StringCollection strCollViewFields, string strQuery, uint iRowLimit, bool bPaged, bool bMakeViewDefault)
+        {
+            SPView view = new SPView(Guid.NewGuid(), strViewName, strQuery);
+            Add(view);
+            return view;
+        }
     }
 
     public class SPFolder

@@ -84,6 +84,22 @@ namespace Jaldevex.ParentSelector.Tests
         }
 
         [Fact]
+        public void NewFormStartsAColumnAtItsDefaultValue()
+        {
+            string form = "/_layouts/listform.aspx?PageType=8&List=" + list;
+            host.PostBack(form, host.Get(form), Page + "Field_Title$TextField=J8 Default", Page + "Save=Save");
+            string id = Regex.Match(host.Get("/_layouts/listview.aspx?List=" + list), "<td>(\\d+)</td><td>J8 Default</td>").Groups[1].Value;
+            Create("J8 Defaulted", Settings + "ifcDefaultValue$TextDefaultValue=" + id);
+
+            string page = host.Get(form);
+            Assert.Contains("<option selected=\"selected\" value=\"" + id + "\">J8 Default</option>", Regex.Match(page, "Field_J8_x0020_Defaulted\\$Lookup\".*?</select>", RegexOptions.Singleline).Value);
+            Assert.DoesNotContain("selected", Regex.Match(page, "Field_Parent\\$Lookup\".*?</select>", RegexOptions.Singleline).Value);
+            host.PostBack(form, page, Page + "Field_Title$TextField=J8 Child", Page + "Save=Save");
+            string child = Regex.Match(host.Get("/_layouts/listview.aspx?List=" + list), "<td>(\\d+)</td><td>J8 Child</td>").Groups[1].Value;
+            Assert.Contains("<tr><td>J8 Defaulted</td><td>J8 Default</td></tr>", host.Get("/_layouts/listform.aspx?PageType=4&List=" + list + "&ID=" + child));
+        }
+
+        [Fact]
         public void RelationshipBehaviourIsSavedWithTheColumn()
         {
             Create("J9 Owner", "EnforceRI=on", "ChooseRelationshipDeleteBehavior=Cascade");

@@ -75,6 +75,21 @@ namespace Jaldevex.ParentSelector.Tests
         }
 
         [Fact]
+        public void ViewFilterLimitsTheDropDownAndThePickerDialog()
+        {
+            SPListItem top = Add("Top", null);
+            Add("Below", top);
+            parent.ListViewFilter = list.Views.Add("Top level", null, "<Where><IsNull><FieldRef Name=\"Parent\" /></IsNull></Where>", 30, true, false).ID.ToString("B");
+            CommonLookupField.FilterParam param = new CommonLookupField.FilterParam();
+            param.ViewId = parent.ListViewFilter;
+            Assert.Equal(new[] { "Top" }, Titles(list.GetItems(parent.GetFilterQuery(list.ParentWeb, list, list.Fields.GetField("Title"), param))));
+
+            SPQuery query = new SPQuery();
+            parent.ToPickerData().AppendFilterConditions(query, list);
+            Assert.Equal(new[] { "Top" }, Titles(list.GetItems(query)));
+        }
+
+        [Fact]
         public void LoopCheckFollowsTheChainOfParents()
         {
             SPListItem a = Add("A", null);

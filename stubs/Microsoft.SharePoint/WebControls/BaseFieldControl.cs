@@ -61,9 +61,26 @@ namespace Microsoft.SharePoint.WebControls
             set { }
         }
 
+        /// <summary>
+        /// The item's stored value; on a new form, the column's default value, read as the item
+        /// would read it once stored (a lookup's default item id as that item's lookup value).
+        /// </summary>
         public object ItemFieldValue
         {
-            get { return ListItem == null ? null : ListItem[FieldName]; }
+            get
+            {
+                if (ListItem != null)
+                {
+                    return ListItem[FieldName];
+                }
+                if (ControlMode != SPControlMode.New || string.IsNullOrEmpty(Field.DefaultValue))
+                {
+                    return null;
+                }
+                SPListItem draft = List.Items.Add();
+                draft[FieldName] = Field.DefaultValue;
+                return draft[FieldName];
+            }
         }
 
         /// <summary>
