@@ -61,14 +61,21 @@ namespace Jaldevex.ParentSelector.Tests
         [Fact]
         public void ToolPaneRefusesInvalidInputAndAppliesValidInput()
         {
+            Assert.Contains("$create(Jaldevex.Example.Part, {&quot;items&quot;:5}, null, null, $get(&quot;ctl00_PlaceHolderMain_ExamplePart&quot;));", host.Get(url));
             string edit = url + "&Edit=1";
             string page = Post(edit, Page + "ToolPart0$Items=500", Page + "ApplyToolPane=Apply");
             Assert.Contains("<span class=\"ms-formvalidation\">The number of items must be a whole number from 1 to 100.</span>", page);
             Assert.Contains("Shows 5 items.", page);
 
-            page = host.PostBack(edit, page, Page + "ToolPart0$Items=12", Page + "ApplyToolPane=Apply");
-            Assert.Contains("Shows 12 items.", page);
+            page = host.PostBack(edit, page, Page + "ToolPart0$Items=7", Page + "ApplyToolPane=Apply");
             Assert.Contains("<span class=\"ms-formvalidation\"></span>", page);
+            page = host.Get(url);
+            Assert.Contains("Shows 7 items.", page);
+            Assert.Contains("{&quot;items&quot;:7}", page);
+
+            page = Post(edit, Page + "ToolPart0$Items=seven", Page + "ApplyToolPane=Apply");
+            Assert.Contains("The number of items must be a whole number from 1 to 100.</span>", page);
+            Assert.Contains("Shows 7 items.", host.Get(edit));
         }
 
         [Fact]
@@ -76,7 +83,7 @@ namespace Jaldevex.ParentSelector.Tests
         {
             string page = host.Get(url);
             Assert.Contains("<img src=\"/_layouts/example.png\" id=\"ctl00_PlaceHolderMain_Image\" alt=\"\" title=\"The example&#39;s image\" />", page);
-            Assert.Contains("$create(Jaldevex.Example.Part, {&quot;items&quot;:5}, null, null, $get(&quot;ctl00_PlaceHolderMain_ExamplePart&quot;));", page);
+            host.Get("/_layouts/example.png");
             Assert.Contains("<style type=\"text/css\">.example-note { color: #060; }</style>", page);
             Assert.Contains("<link rel=\"stylesheet\" type=\"text/css\" href=\"/_layouts/example.css\" />", page);
         }

@@ -1,9 +1,12 @@
 // The example's callers of the Common library (J12): a settings class of a web, a settings object
-// of a list, and a web part with its tool part, each doing a caller's part and no more.
+// of a list, and a web part with its tool part, each doing a caller's part and no more. The web
+// part keeps what its tool part applies in the web settings, as SharePoint keeps a web part's
+// properties.
 using System;
 using System.Collections.Generic;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using Microsoft.SharePoint;
 using Jaldevex.ParentSelectorCommon;
 using Jaldevex.ParentSelectorCommon.AD;
 
@@ -13,7 +16,7 @@ namespace Jaldevex.Example
     {
         protected override Dictionary<string, string> DefaultValues
         {
-            get { return new Dictionary<string, string> { { "Greeting", "Hello" }, { "ShowTree", "1" }, { "PageSize", "10" } }; }
+            get { return new Dictionary<string, string> { { "Greeting", "Hello" }, { "ShowTree", "1" }, { "PageSize", "10" }, { "WebPartItems", "5" } }; }
         }
 
         protected override string KEY
@@ -38,6 +41,12 @@ namespace Jaldevex.Example
             get { return GetIntPropertyValue("PageSize"); }
             set { SetIntPropertyValue("PageSize", value); }
         }
+
+        public int WebPartItems
+        {
+            get { return GetIntPropertyValue("WebPartItems"); }
+            set { SetIntPropertyValue("WebPartItems", value); }
+        }
     }
 
     [Serializable]
@@ -51,8 +60,13 @@ namespace Jaldevex.Example
     {
         public int Items
         {
-            get { return ViewState["Items"] == null ? 5 : (int)ViewState["Items"]; }
-            set { ViewState["Items"] = value; }
+            get { return ExampleSettings.GetCurrent().WebPartItems; }
+            set
+            {
+                ExampleSettings settings = ExampleSettings.GetCurrent();
+                settings.WebPartItems = value;
+                settings.Save(SPContext.Current.Web);
+            }
         }
 
         protected override CommonToolPart CreateToolPart()
