@@ -93,7 +93,9 @@ namespace Jaldevex.ParentSelectorCommon
                     return new SPFieldMultiChoiceValue(val)[1];
 
                 case SPFieldType.User:
-                    return new SPFieldUserValue(item.Web, val).User.Name;
+                    // A group has no user object; its name is the lookup value.
+                    SPFieldUserValue userValue = new SPFieldUserValue(item.Web, val);
+                    return userValue.User != null ? userValue.User.Name : userValue.LookupValue;
             }
             return val;
         }

@@ -130,9 +130,9 @@ namespace Jaldevex.ParentSelectorCommon {
         /// False -> не генерируется
         /// </param>
         protected virtual void Validate(Boolean throwError) {
-            // An invalid state always throws WebPartPageUserException with MainErrorText, whatever
-            // throwError is.
-            if (!IsValid) {
+            // An invalid state throws WebPartPageUserException with MainErrorText when throwError
+            // is true.
+            if (!IsValid && throwError) {
                 throw (new WebPartPageUserException(this.MainErrorText));
             }
         }

@@ -140,7 +140,15 @@ namespace Jaldevex.ParentSelectorCommon
                 {
                     // The server-side disabled state matches the current selection, and the
                     // onchange script keeps it in step on the client.
-                    _btnConvert.Attributes["disabled"] = (0 < _columns.SelectedIndex) ? "" : "disabled";
+                    if (0 < _columns.SelectedIndex)
+                    {
+                        // An empty disabled attribute would still disable the button.
+                        _btnConvert.Attributes.Remove("disabled");
+                    }
+                    else
+                    {
+                        _btnConvert.Attributes["disabled"] = "disabled";
+                    }
 
                     _columns.Attributes["onchange"] = string.Format(
                         "document.getElementById('{0}').disabled = ( 0 < this.selectedIndex ) ? '' : 'disabled';",

@@ -70,6 +70,11 @@ namespace Jaldevex.ParentSelectorCommon
                 string fileListUrl = GetFileSettingsUrl(list, key + ".xml");
                 byte[] bytes = XMLSerializer.SerializeToBytes(listSettings, typeListSettings);
                 SPFile file = rootWeb.GetFile(fileListUrl);
+                if (!file.Exists)
+                {
+                    // SaveBinary replaces a file but creates none, so the first save adds it.
+                    file = rootWeb.Files.Add(fileListUrl, bytes);
+                }
                 file.SaveBinary(bytes);
                 file.Update();
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Web;
 using System.DirectoryServices;
 
@@ -288,7 +289,7 @@ namespace Jaldevex.ParentSelectorCommon
                 opTag,
                 field.InternalName,
                 field.Type.ToString(),
-                fieldValue);
+                SecurityElement.Escape(fieldValue));
         }
 
         /// <summary>
@@ -307,7 +308,7 @@ namespace Jaldevex.ParentSelectorCommon
                     arithmeticOperator,
                     field.InternalName,
                     field.Type.ToString(),
-                    fieldValue);
+                    SecurityElement.Escape(fieldValue));
             }
             return queryStr;
         }
@@ -448,7 +449,7 @@ namespace Jaldevex.ParentSelectorCommon
                         arithmeticOperator,
                         field.InternalName,
                         strFieldValue,
-                        fieldValue.ToString());
+                        SecurityElement.Escape(fieldValue.ToString()));
                 }
             }
             return queryStr;

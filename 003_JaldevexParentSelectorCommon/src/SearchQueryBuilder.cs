@@ -327,10 +327,10 @@ namespace Jaldevex.ParentSelectorCommon
             private static string[] GetSearchWords(string searchValue)
             {
                 string[] result = null;
-                // Runs of spaces collapse to one, but commas and semicolons next to spaces still
-                // split into empty words.
+                // Runs of spaces collapse to one; a comma or semicolon next to a space gives no
+                // empty word.
                 searchValue = Regex.Replace(searchValue, "( )+", " ");
-                string[] words = searchValue.Split(SeparateWordsSymbols);
+                string[] words = searchValue.Split(SeparateWordsSymbols, StringSplitOptions.RemoveEmptyEntries);
                 // Above three words only the three longest are kept; the sort is unstable, so ties
                 // may come back in any order.
                 if (words.Length > MaximumSearchWords)

@@ -225,6 +225,14 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>
+        /// Adds files at server-relative URLs.
+        /// </summary>
+        public SPFileCollection Files
+        {
+            get { return new SPFileCollection(this); }
+        }
+
+        /// <summary>
         /// The file at a server-relative URL, which need not exist yet.
         /// </summary>
         public SPFile GetFile(string strUrl)
@@ -316,8 +324,20 @@ namespace Microsoft.SharePoint
             this.url = url;
         }
 
+        public bool Exists
+        {
+            get { return web.files.ContainsKey(url); }
+        }
+
+        /// <summary>
+        /// Replaces the content of a file that exists, as SharePoint does; it creates none.
+        /// </summary>
         public void SaveBinary(byte[] file)
         {
+            if (!Exists)
+            {
+                throw new SPException("The file " + url + " does not exist.");
+            }
             content = file;
         }
 
@@ -327,6 +347,22 @@ namespace Microsoft.SharePoint
             {
                 web.files[url] = content;
             }
+        }
+    }
+
+    public class SPFileCollection
+    {
+        readonly SPWeb web;
+
+        internal SPFileCollection(SPWeb web)
+        {
+            this.web = web;
+        }
+
+        public SPFile Add(string urlOfFile, byte[] file)
+        {
+            web.files[urlOfFile] = file;
+            return new SPFile(web, urlOfFile);
         }
     }
 

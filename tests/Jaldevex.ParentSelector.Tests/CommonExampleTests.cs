@@ -84,6 +84,11 @@ namespace Jaldevex.ParentSelector.Tests
             string page = host.Get(url);
             Assert.Contains("<img src=\"/_layouts/example.png\" id=\"ctl00_PlaceHolderMain_Image\" alt=\"\" title=\"The example&#39;s image\" />", page);
             host.Get("/_layouts/example.png");
+            using (WebClient ie6 = new WebClient())
+            {
+                ie6.Headers[HttpRequestHeader.UserAgent] = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)";
+                Assert.Contains("filter:progid:DXImageTransform.Microsoft.AlphaImageLoader(src=&#39;/_layouts/example.png&#39;,sizingMethod=scale);", ie6.DownloadString(host.BaseUrl + url));
+            }
             Assert.Contains("<style type=\"text/css\">.example-note { color: #060; }</style>", page);
             Assert.Contains("<link rel=\"stylesheet\" type=\"text/css\" href=\"/_layouts/example.css\" />", page);
         }

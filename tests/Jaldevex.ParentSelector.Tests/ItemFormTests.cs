@@ -125,6 +125,9 @@ namespace Jaldevex.ParentSelector.Tests
 
             Assert.Contains(HierarchyMessage, Edit(a, "J6 Root", Dialog + "text=J6 Child"));
             Assert.Contains("<td>J6 Root</td><td></td><td></td>", Row(a));
+
+            host.PostBack(Form(8, 0), host.Get(Form(8, 0)), Fields("J6 Tom & Jerry", new string[0]));
+            Assert.Contains("<td>J6 Fan</td><td></td><td>J6 Tom &amp; Jerry</td>", Row(Create("J6 Fan", Dialog + "text=j6 tom & jerry")));
         }
 
         [Fact]

@@ -23,9 +23,8 @@ namespace Jaldevex.ParentSelectorCommon.Common
                 if (current != null)
                 {
                     // An image with no source gets an empty src on secure connections or when the
-                    // user agent contains "Safari", and a script URL otherwise. A request without
-                    // a user agent string would throw here.
-                    object value = ((this.Page != null) && ((this.Page.Request != null) && (this.Page.Request.IsSecureConnection || (this.Page.Request.UserAgent.IndexOf("Safari") >= 0)))) ? "" : "javascript:''";
+                    // user agent contains "Safari", and a script URL otherwise.
+                    object value = ((this.Page != null) && ((this.Page.Request != null) && (this.Page.Request.IsSecureConnection || ((this.Page.Request.UserAgent ?? "").IndexOf("Safari") >= 0)))) ? "" : "javascript:''";
                     this.Attributes["src"] = (string)value;
                 }
                 else
@@ -42,7 +41,7 @@ namespace Jaldevex.ParentSelectorCommon.Common
                 if ((0 < index) && (index < text.Length) && (text.Substring(index).ToLowerInvariant() == "png"))
                 {
                     string str2 = this.ResolveClientUrl(text);
-                    this.Style[HtmlTextWriterStyle.Filter] = string.Format("progid:DXImageTransform.Microsoft.AlphaImageLoader(src='{0}'),sizingMethod=scale);", str2);
+                    this.Style[HtmlTextWriterStyle.Filter] = string.Format("progid:DXImageTransform.Microsoft.AlphaImageLoader(src='{0}',sizingMethod=scale);", str2);
                     // The blank placeholder is written directly and src is then cleared so the
                     // base renderer does not emit a second src attribute.
                     writer.WriteAttribute("src", "/_layouts/images/blank.gif");
