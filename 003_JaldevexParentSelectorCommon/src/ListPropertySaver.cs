@@ -73,7 +73,8 @@ namespace Jaldevex.ParentSelectorCommon
                 if (!file.Exists)
                 {
                     // SaveBinary replaces a file but creates none, so the first save adds it.
-                    file = rootWeb.Files.Add(fileListUrl, bytes);
+                    rootWeb.Files.Add(fileListUrl, bytes);
+                    return;
                 }
                 file.SaveBinary(bytes);
                 file.Update();
