@@ -5,7 +5,8 @@ using Xunit;
 namespace Jaldevex.ParentSelector.Tests
 {
     /// <summary>
-    /// J1, J2: the Central Administration license page of 001, as the example host serves it.
+    /// J1, J2: the Central Administration license page of Jaldevex.ParentSelectorPL, as the
+    /// example host serves it.
     /// </summary>
     public class LicensePageTests : IClassFixture<ExampleHost>
     {
