@@ -176,10 +176,10 @@ namespace Jaldevex.ParentSelectorCommon
             {
                 if (!string.IsNullOrEmpty(key))
                 {
-                    List<CommonPickerItem> choices0 = Choices;
-                    for (int i = 0; i < choices0.Count; i++)
+                    List<CommonPickerItem> choices = Choices;
+                    for (int i = 0; i < choices.Count; i++)
                     {
-                        CommonPickerItem item = choices0[i];
+                        CommonPickerItem item = choices[i];
                         if (key.Equals(item.Id, StringComparison.InvariantCultureIgnoreCase))
                         {
                             result = item;

@@ -137,12 +137,12 @@ namespace Jaldevex.ParentSelectorCommon
                 ArrayList columnWidths = ((TableResultControl)base.ResultControl).ColumnWidths;
                 columnWidths.Clear();
 
-                string emptyWith = "";
+                string emptyWidth = "";
                 // Adds one empty width per shown field, counting fields that were skipped as
                 // missing.
                 for (int i = 0; i < PickerData.ShowFields.Count; i++)
                 {
-                    columnWidths.Add(emptyWith);
+                    columnWidths.Add(emptyWidth);
                 }
             });
         }

@@ -72,7 +72,6 @@ namespace Jaldevex.ParentSelectorCommon
                 Url = url
             };
 
-            PathDirection dir = PathDirection;
             InitializeItem(node);
 
             Controls.Add(node);
@@ -132,11 +131,11 @@ namespace Jaldevex.ParentSelectorCommon
                 // a template always takes this branch.
                 if ((itemType == SiteMapNodeItemType.Current) && !RenderCurrentNodeAsLink)
                 {
-                    Literal literal2 = new Literal {
+                    Literal currentLiteral = new Literal {
                         Mode = LiteralMode.Encode,
                         Text = item.Title
                     };
-                    item.Controls.Add(literal2);
+                    item.Controls.Add(currentLiteral);
                     item.ApplyStyle(style);
                     return;
                 }

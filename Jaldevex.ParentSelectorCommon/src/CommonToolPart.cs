@@ -96,12 +96,12 @@ namespace Jaldevex.ParentSelectorCommon {
         /// The text is set as InnerHtml, so markup in it is rendered as HTML.
         /// </summary>
         protected Control AddSectionDescription(Control ctrlBody, String text) {
-            System.Web.UI.HtmlControls.HtmlGenericControl divDecription = new HtmlGenericControl();
-            divDecription.Attributes["class"] = "ms-descriptiontext";
-            divDecription.InnerHtml = text;
-            ctrlBody.Controls.Add(divDecription);
+            System.Web.UI.HtmlControls.HtmlGenericControl divDescription = new HtmlGenericControl();
+            divDescription.Attributes["class"] = "ms-descriptiontext";
+            divDescription.InnerHtml = text;
+            ctrlBody.Controls.Add(divDescription);
 
-            return (divDecription);
+            return (divDescription);
         }
 
         protected Control AddSectionHead(String title) {

@@ -72,11 +72,9 @@ namespace Jaldevex.ParentSelectorCommon
 
             TryCatch.Run(() =>
             {
-                var designMode = this.DesignMode;
-
                 // Preview is only checked outside design and edit views; it is recognised by
                 // "WPPrevw.aspx" anywhere in the request path, ignoring case.
-                if (!designMode && !this.IsInDesignView())
+                if (!this.DesignMode && !this.IsInDesignView())
                 {
                     string url = this.Page.Request.Path;
                     bInPreviewView = ((!string.IsNullOrEmpty(url)) && (-1 != url.IndexOf("WPPrevw.aspx", StringComparison.InvariantCultureIgnoreCase)));
@@ -101,7 +99,7 @@ namespace Jaldevex.ParentSelectorCommon
                     var control = ContentControl;
                     if (null != control)
                     {
-                        bool inPrivew = IsInPreviewView();
+                        IsInPreviewView();
                     }
                 });
             // Runs after the guarded block, so the base prerender happens even when that block
@@ -123,7 +121,7 @@ namespace Jaldevex.ParentSelectorCommon
                     {
                         // The encoded URL is not kept; any exception from building it is contained
                         // by the inner TryCatch.Run and rendering continues.
-                        string url = SPHttpUtility.UrlKeyValueEncode(SPContext.Current.Web.Site.MakeFullUrl(this.Page.Request.RawUrl));
+                        SPHttpUtility.UrlKeyValueEncode(SPContext.Current.Web.Site.MakeFullUrl(this.Page.Request.RawUrl));
                     });
                 }
             });

@@ -17,7 +17,7 @@ namespace Jaldevex.ParentSelectorCommon
 
         #region Fields - private
         private DropDownList _list;
-        private BaseFieldControl _lookupFieldConrol;
+        private BaseFieldControl _lookupFieldControl;
         private TextBox _text;
         #endregion Fields - private
 
@@ -39,7 +39,7 @@ namespace Jaldevex.ParentSelectorCommon
         //     текущий тип MultiLookupField/LookupField
         public EditLinkImpl(BaseFieldControl lookupField, DropDownList list, TextBox text)
         {
-            _lookupFieldConrol = lookupField;
+            _lookupFieldControl = lookupField;
             _list = list;
             _text = text;
         }
@@ -51,17 +51,17 @@ namespace Jaldevex.ParentSelectorCommon
         {
             // The control must be a FieldMetadata whose Field is a CommonLookupField, or these
             // casts throw.
-            CommonLookupField lookupField = (CommonLookupField)((FieldMetadata)_lookupFieldConrol).Field;
+            CommonLookupField lookupField = (CommonLookupField)((FieldMetadata)_lookupFieldControl).Field;
 
             bool useEdit = lookupField.LookupEditItem;
-            bool allowMultipleValues = ((CommonLookupField)lookupField).AllowMultipleValues;
-            bool usePickerDialog = ((CommonLookupField)lookupField).UsePickerDialog;
+            bool allowMultipleValues = lookupField.AllowMultipleValues;
+            bool usePickerDialog = lookupField.UsePickerDialog;
 
             // The edit link is offered only for a single-value lookup shown without the picker
             // dialog.
             if (useEdit && !allowMultipleValues && !usePickerDialog)
             {
-                WebResourceManager.RegisterScriptResource(_lookupFieldConrol, typeof(EditLinkImpl), "Jaldevex.ParentSelectorCommon.editlookup.js");
+                WebResourceManager.RegisterScriptResource(_lookupFieldControl, typeof(EditLinkImpl), "Jaldevex.ParentSelectorCommon.editlookup.js");
 
                 string urlEdit = "";
                 // The edit form URL is taken from the lookup target web and list. If it stays
@@ -84,10 +84,10 @@ namespace Jaldevex.ParentSelectorCommon
                     if (ctrl != null)
                     {
                         string script = string.Format("Lookup_RegisterItemEditMode('{0}','{1}', {2});", ctrl.ClientID, urlEdit,
-                            ((_lookupFieldConrol.Page.IsPostBack && !_lookupFieldConrol.IsValid) ? "false" : "true"));
+                            ((_lookupFieldControl.Page.IsPostBack && !_lookupFieldControl.IsValid) ? "false" : "true"));
                         WebResourceManager.RegisterControlConstructionCode(ctrl, typeof(EditLinkImpl), script);
                     }
-                    WebResourceManager.RegisterStartupScript(_lookupFieldConrol, typeof(EditLinkImpl), "LookupEditInDialog", "window.Lookup_OpenInDialog=true;");
+                    WebResourceManager.RegisterStartupScript(_lookupFieldControl, typeof(EditLinkImpl), "LookupEditInDialog", "window.Lookup_OpenInDialog=true;");
                 }
             }
         }

@@ -17,12 +17,12 @@ namespace Jaldevex.ParentSelectorCommon
             string settings = "";
             // The read happens inside the delegate. The captured settings string is deserialized
             // only after the delegate returns.
-            SecurityUtility.RunWithElevatedPrivileges(list, delegate(SPList listWithPrevil)
+            SecurityUtility.RunWithElevatedPrivileges(list, delegate(SPList elevatedList)
             {
                 if (loadFromFile)
                 {
-                    SPWeb web = listWithPrevil.ParentWeb;
-                    string fileListUrl = GetFileSettingsUrl(listWithPrevil, key + ".xml");
+                    SPWeb web = elevatedList.ParentWeb;
+                    string fileListUrl = GetFileSettingsUrl(elevatedList, key + ".xml");
                     // A missing or unreadable file is swallowed here, which leaves settings empty
                     // so the caller gets default(T).
                     try
@@ -37,7 +37,7 @@ namespace Jaldevex.ParentSelectorCommon
                 {
                     // The property name is "vti_" + key and must match the name SaveSettings
                     // writes.
-                    settings = listWithPrevil.RootFolder.Properties["vti_" + key] as string;
+                    settings = elevatedList.RootFolder.Properties["vti_" + key] as string;
                 }
             });
 
@@ -63,17 +63,17 @@ namespace Jaldevex.ParentSelectorCommon
         {
             if (saveInFile)
             {
-                SPWeb rootWeb = list.ParentWeb;
+                SPWeb web = list.ParentWeb;
                 // Lets the file write go through even on a GET request.
-                rootWeb.AllowUnsafeUpdates = true;
+                web.AllowUnsafeUpdates = true;
 
                 string fileListUrl = GetFileSettingsUrl(list, key + ".xml");
                 byte[] bytes = XMLSerializer.SerializeToBytes(listSettings, typeListSettings);
-                SPFile file = rootWeb.GetFile(fileListUrl);
+                SPFile file = web.GetFile(fileListUrl);
                 if (!file.Exists)
                 {
                     // SaveBinary replaces a file but creates none, so the first save adds it.
-                    rootWeb.Files.Add(fileListUrl, bytes);
+                    web.Files.Add(fileListUrl, bytes);
                     return;
                 }
                 file.SaveBinary(bytes);
@@ -89,7 +89,6 @@ namespace Jaldevex.ParentSelectorCommon
 
         private static string GetFileSettingsUrl(SPList list, string fileName)
         {
-            SPWeb rootWeb = list.ParentWeb;
             string serverRelBaseUrl = list.RootFolder.ServerRelativeUrl;
 
             // Document libraries keep the file under Forms/. For key "Cfg" and root

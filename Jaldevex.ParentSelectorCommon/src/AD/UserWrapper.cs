@@ -93,25 +93,25 @@ namespace Jaldevex.ParentSelectorCommon.AD
         {
             get
             {
-                StringCollection strings = new StringCollection();
+                StringCollection emails = new StringCollection();
                 if (IsInitialized)
                 {
                     PropertyValueCollection property = m_entry.Properties["proxyaddresses"];
                     if ((property == null) || (0 >= property.Count))
                     {
-                        return strings;
+                        return emails;
                     }
                     // Proxy addresses carry a type prefix; only SMTP entries are kept, the prefix
                     // match is case-insensitive, and the five characters of "smtp:" are cut off.
-                    foreach (string str in property)
+                    foreach (string address in property)
                     {
-                        if (!string.IsNullOrEmpty(str) && str.ToLowerInvariant().StartsWith("smtp:"))
+                        if (!string.IsNullOrEmpty(address) && address.ToLowerInvariant().StartsWith("smtp:"))
                         {
-                            strings.Add(str.Substring(5));
+                            emails.Add(address.Substring(5));
                         }
                     }
                 }
-                return strings;
+                return emails;
             }
         }
 
@@ -169,12 +169,12 @@ namespace Jaldevex.ParentSelectorCommon.AD
         {
             get
             {
-                DateTime? nullable = null;
+                DateTime? lastPasswordSet = null;
                 if (IsInitialized)
                 {
-                    nullable = m_principal.LastPasswordSet;
+                    lastPasswordSet = m_principal.LastPasswordSet;
                 }
-                return nullable;
+                return lastPasswordSet;
             }
         }
 
@@ -198,21 +198,21 @@ namespace Jaldevex.ParentSelectorCommon.AD
         {
             get
             {
-                bool flag = false;
+                bool lockedOutRecently = false;
                 if (Lockout)
                 {
                     DateTime? lastBadPasswordAttempt = m_principal.LastBadPasswordAttempt;
                     if (lastBadPasswordAttempt.HasValue)
                     {
                         DateTime utcNow = DateTime.UtcNow;
-                        TimeSpan span = utcNow.Subtract((DateTime) lastBadPasswordAttempt.Value);
+                        TimeSpan span = utcNow.Subtract(lastBadPasswordAttempt.Value);
                         if (TimeSpan.FromMinutes(1.0) > span)
                         {
-                            flag = true;
+                            lockedOutRecently = true;
                         }
                     }
                 }
-                return flag;
+                return lockedOutRecently;
             }
         }
 
@@ -261,7 +261,7 @@ namespace Jaldevex.ParentSelectorCommon.AD
         {
             get
             {
-                int num = 0;
+                int flags = 0;
                 if (IsInitialized)
                 {
                     // The computed attribute is not loaded by default, so it is requested
@@ -271,10 +271,10 @@ namespace Jaldevex.ParentSelectorCommon.AD
                     PropertyValueCollection property = m_entry.Properties[c_sADProperty_MSDSUserAccountControlComputed];
                     if ((property != null) && (null != property.Value))
                     {
-                        num = Convert.ToInt32(property.Value);
+                        flags = Convert.ToInt32(property.Value);
                     }
                 }
-                return ((UserAccountFlag) num);
+                return ((UserAccountFlag) flags);
             }
         }
 
@@ -283,14 +283,14 @@ namespace Jaldevex.ParentSelectorCommon.AD
             get
             {
                 PropertyValueCollection property = null;
-                int num = 0;
+                int flags = 0;
                 // A missing or null attribute yields no flags, so Disabled reads false for a user
                 // that was not found.
                 if ((IsInitialized) && (((property = m_entry.Properties[c_sADProperty_UserAccountControl]) != null) && (null != property.Value)))
                 {
-                    num = Convert.ToInt32(property.Value);
+                    flags = Convert.ToInt32(property.Value);
                 }
-                return (UserAccountFlag) num;
+                return (UserAccountFlag) flags;
             }
         }
     }

@@ -112,10 +112,9 @@ namespace Jaldevex.ParentSelectorCommon.AD
         /// </exception>
         protected string GetValueStringRepresentative(object value)
         {
-            string result = null;
             if (null == value)
             {
-                return result;
+                return null;
             }
 
             if (value is bool)
@@ -149,7 +148,6 @@ namespace Jaldevex.ParentSelectorCommon.AD
             foreach (var pair in DefaultValues)
             {
                 string key = pair.Key;
-                string value = pair.Value;
 
                 string savedString = web.Properties[KEY + key] ?? "";
                 if (!string.IsNullOrEmpty(savedString))

@@ -27,9 +27,7 @@ namespace Jaldevex.ParentSelectorCommon.AD
         /// </summary>
         public static T EnsureSettings(SPWeb web, bool loadWithPrivileges, bool force)
         {
-            // This local and the force argument are not used; both branches load a fresh instance
-            // every time.
-            T settings = default(T);
+            // The force argument is not used; both branches load a fresh instance every time.
             if (loadWithPrivileges)
             {
                 return LoadWithPrivileges(web);

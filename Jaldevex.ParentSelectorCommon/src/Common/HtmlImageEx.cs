@@ -16,16 +16,15 @@ namespace Jaldevex.ParentSelectorCommon.Common
 
         protected override void RenderAttributes(HtmlTextWriter writer)
         {
-            string text = this.Src;
+            string src = this.Src;
             HttpContext current = HttpContext.Current;
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(src))
             {
                 if (current != null)
                 {
                     // An image with no source gets an empty src on secure connections or when the
                     // user agent contains "Safari", and a script URL otherwise.
-                    object value = ((this.Page != null) && ((this.Page.Request != null) && (this.Page.Request.IsSecureConnection || ((this.Page.Request.UserAgent ?? "").IndexOf("Safari") >= 0)))) ? "" : "javascript:''";
-                    this.Attributes["src"] = (string)value;
+                    this.Attributes["src"] = ((this.Page != null) && ((this.Page.Request != null) && (this.Page.Request.IsSecureConnection || ((this.Page.Request.UserAgent ?? "").IndexOf("Safari") >= 0)))) ? "" : "javascript:''";
                 }
                 else
                 {
@@ -37,11 +36,11 @@ namespace Jaldevex.ParentSelectorCommon.Common
                 // Index is one past the last dot, so zero means no dot and a value equal to the
                 // length means the path ends in a dot; for "a/b.png" it is 4 and the suffix is
                 // "png".
-                int index = text.LastIndexOf('.') + 1;
-                if ((0 < index) && (index < text.Length) && (text.Substring(index).ToLowerInvariant() == "png"))
+                int index = src.LastIndexOf('.') + 1;
+                if ((0 < index) && (index < src.Length) && (src.Substring(index).ToLowerInvariant() == "png"))
                 {
-                    string str2 = this.ResolveClientUrl(text);
-                    this.Style[HtmlTextWriterStyle.Filter] = string.Format("progid:DXImageTransform.Microsoft.AlphaImageLoader(src='{0}',sizingMethod=scale);", str2);
+                    string url = this.ResolveClientUrl(src);
+                    this.Style[HtmlTextWriterStyle.Filter] = string.Format("progid:DXImageTransform.Microsoft.AlphaImageLoader(src='{0}',sizingMethod=scale);", url);
                     // The blank placeholder is written directly and src is then cleared so the
                     // base renderer does not emit a second src attribute.
                     writer.WriteAttribute("src", "/_layouts/images/blank.gif");
