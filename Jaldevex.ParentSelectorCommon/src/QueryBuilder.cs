@@ -112,21 +112,21 @@ namespace Jaldevex.ParentSelectorCommon
 
             if (!String.IsNullOrEmpty(queryPrev))
             {
-                int bbgWhere = queryPrev.IndexOf(whereTagBeg, System.StringComparison.InvariantCultureIgnoreCase);
-                // When the closing tag is absent, IndexOf returns -1, so indWhere is -1 + 8 = 7
+                int begWhere = queryPrev.IndexOf(whereTagBeg, System.StringComparison.InvariantCultureIgnoreCase);
+                // When the closing tag is absent, IndexOf returns -1, so endWhere is -1 + 8 = 7
                 // and never -1. A query with "<Where>" but no "</Where>" therefore still takes the
                 // first branch.
-                int indWhere = queryPrev.IndexOf(whereTagEnd, System.StringComparison.InvariantCultureIgnoreCase) + whereTagEnd.Length;
-                if (-1 != bbgWhere &&
-                    -1 != indWhere)
+                int endWhere = queryPrev.IndexOf(whereTagEnd, System.StringComparison.InvariantCultureIgnoreCase) + whereTagEnd.Length;
+                if (-1 != begWhere &&
+                    -1 != endWhere)
                 {
-                    qPartBeg = queryPrev.Substring(0, bbgWhere);
-                    qPartEnd = queryPrev.Substring(indWhere);
-                    // This is the length between the tags. For "<Where>X</Where>": bbgWhere=0,
-                    // indWhere=16, and the length is 16-8-0-7=1, which gives "X".
-                    qPartWhere = queryPrev.Substring(bbgWhere + whereTagBeg.Length, indWhere - whereTagEnd.Length - bbgWhere - whereTagBeg.Length);
+                    qPartBeg = queryPrev.Substring(0, begWhere);
+                    qPartEnd = queryPrev.Substring(endWhere);
+                    // This is the length between the tags. For "<Where>X</Where>": begWhere=0,
+                    // endWhere=16, and the length is 16-8-0-7=1, which gives "X".
+                    qPartWhere = queryPrev.Substring(begWhere + whereTagBeg.Length, endWhere - whereTagEnd.Length - begWhere - whereTagBeg.Length);
                 }
-                else if (-1 == bbgWhere)
+                else if (-1 == begWhere)
                 {
                     // A query with no Where block, for example only an <OrderBy>, is kept whole
                     // after the new Where.
@@ -260,7 +260,6 @@ namespace Jaldevex.ParentSelectorCommon
 
         public static string BuildQueryOperand(SPField field, string fieldValue, ArithmeticOperator arithmeticOperator)
         {
-            const string queryElementFormat = "<{0}><FieldRef Name='{1}'/><Value Type='{2}'>{3}</Value></{0}>";
             string queryStr = "";
             string opTag = QueryBuilder.ArithmeticOperatorStrings[(int)arithmeticOperator];
 
@@ -275,7 +274,7 @@ namespace Jaldevex.ParentSelectorCommon
                 if (ArithmeticOperator.Eq == arithmeticOperator)
                 {
                     queryStr = string.Format(
-                        queryElementFormat,
+                        QueryElementFormat,
                         opTag,
                         field.InternalName,
                         field.Type.ToString(),
@@ -285,7 +284,7 @@ namespace Jaldevex.ParentSelectorCommon
             }
 
             return string.Format(
-                queryElementFormat,
+                QueryElementFormat,
                 opTag,
                 field.InternalName,
                 field.Type.ToString(),
@@ -298,13 +297,12 @@ namespace Jaldevex.ParentSelectorCommon
         /// </summary>
         public static string BuildQueryOperand(SPField field, string fieldValue, string arithmeticOperator)
         {
-            const string queryElementFormat = "<{0}><FieldRef Name='{1}'/><Value Type='{2}'>{3}</Value></{0}>";
             string queryStr = "";
 
             if (null != field && !String.IsNullOrEmpty(fieldValue))
             {
                 queryStr = string.Format(
-                    queryElementFormat,
+                    QueryElementFormat,
                     arithmeticOperator,
                     field.InternalName,
                     field.Type.ToString(),
@@ -321,12 +319,11 @@ namespace Jaldevex.ParentSelectorCommon
         /// </summary>
         public static string BuildQueryOperand(SPField field, object fieldValue, ArithmeticOperator arithmeticOperator, Boolean bUnionWhenMultiple)
         {
-            const string queryElementFormat = "<{0}><FieldRef Name='{1}'/><Value Type='{2}'>{3}</Value></{0}>";
             String queryStr = "";
 
             if (null != field)
             {
-                bool bParseError = false;
+                bool bFormatValue = false;
                 if (null != fieldValue)
                 {
                     SPFieldLookup fieldLookup = field as SPFieldLookup;
@@ -359,7 +356,7 @@ namespace Jaldevex.ParentSelectorCommon
                             // An empty collection is handled as a missing value, so it falls
                             // through to the IsNull/IsNotNull branch below.
                             fieldValue = null;
-                            bParseError = true;
+                            bFormatValue = true;
                         }
                     }
                     // поле lookup с одним значением
@@ -378,7 +375,7 @@ namespace Jaldevex.ParentSelectorCommon
                         }
                         else
                         {
-                            bParseError = true;
+                            bFormatValue = true;
                         }
                     }
                     // поле множественный выбор
@@ -402,20 +399,20 @@ namespace Jaldevex.ParentSelectorCommon
                         else
                         {
                             fieldValue = null;
-                            bParseError = true;
+                            bFormatValue = true;
                         }
                     }
                     else if (fieldValue is bool) {
-                        // Booleans are written as "1"/"0". bParseError marks that the value still
+                        // Booleans are written as "1"/"0". bFormatValue marks that the value still
                         // has to be formatted by the generic branch below.
                         fieldValue = ((bool)fieldValue) ? "1" : "0";
-                        bParseError = true;
+                        bFormatValue = true;
                     }
                     else
                     {
                         // Strings and every other value type reach this branch and are written
                         // with ToString().
-                        bParseError = true;
+                        bFormatValue = true;
                     }
                 }
                 // Если значение поля не задано парсим и добавляем запрос
@@ -423,32 +420,32 @@ namespace Jaldevex.ParentSelectorCommon
                 // query: + "<IsNull><FieldRef Name='{0}'/></IsNull>";
                 if (null == fieldValue || (fieldValue is string && String.IsNullOrEmpty((string)fieldValue)))
                 {
-                    string arithmeticOperator2 = "IsNull";
+                    string nullOperator = "IsNull";
                     switch (arithmeticOperator)
                     {
                         case ArithmeticOperator.Eq:
                         case ArithmeticOperator.IsNull:
                             break;
                         default:
-                            arithmeticOperator2 = "IsNotNull";
+                            nullOperator = "IsNotNull";
                             break;
                     }
                     queryStr = string.Format(
                         "\r\n<{0}>\r\n    <FieldRef Name='{1}'/>\r\n</{0}>",
-                        arithmeticOperator2,
+                        nullOperator,
                         field.InternalName);
                 }
                 // Иначе парсим объект значения для поля и добавляем запрос
-                else if (bParseError)
+                else if (bFormatValue)
                 {
                     // Invalid field types are written as Text so that the Value Type attribute is
                     // never "Invalid".
-                    string strFieldValue = (field.Type == SPFieldType.Invalid ? "Text" : field.Type.ToString());
+                    string valueType = (field.Type == SPFieldType.Invalid ? "Text" : field.Type.ToString());
                     queryStr = string.Format(
-                        queryElementFormat,
+                        QueryElementFormat,
                         arithmeticOperator,
                         field.InternalName,
-                        strFieldValue,
+                        valueType,
                         SecurityElement.Escape(fieldValue.ToString()));
                 }
             }
