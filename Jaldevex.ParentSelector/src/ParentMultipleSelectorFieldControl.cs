@@ -1,8 +1,6 @@
 using Microsoft.SharePoint;
 using Jaldevex.ParentSelectorCommon;
 
-using WebUtility = Microsoft.SharePoint.Utilities.SPUtility;
-
 namespace Jaldevex.ParentSelector
 {
 	/// <summary>

@@ -4,7 +4,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.WebControls;
 using Jaldevex.ParentSelectorCommon;
-using T_QueryBuilder = Jaldevex.ParentSelectorCommon.QueryBuilder;
 using Jaldevex.ParentSelectorPL;
 
 namespace Jaldevex.ParentSelector
@@ -60,12 +59,12 @@ namespace Jaldevex.ParentSelector
 					SPListItem item = SPContext.Current.ListItem;
 					if (item != null)
 					{
-						SPField field1 = Utility.GetFieldByInternalName(item.Fields, "ID");
+						SPField idField = Utility.GetFieldByInternalName(item.Fields, "ID");
 						// InvariantCulture keeps the ID free of culture-specific digit grouping in
 						// the query value.
 						string sValue = item.ID.ToString(System.Globalization.CultureInfo.InvariantCulture);
-						string operandSimple = T_QueryBuilder.BuildQueryOperand(field1, sValue, T_QueryBuilder.ArithmeticOperator.NotEq);
-						T_QueryBuilder.AppendQueryOperandToQuery(query, operandSimple, T_QueryBuilder.ArithmeticOperator.Nop);
+						string operandSimple = QueryBuilder.BuildQueryOperand(idField, sValue, QueryBuilder.ArithmeticOperator.NotEq);
+						QueryBuilder.AppendQueryOperandToQuery(query, operandSimple, QueryBuilder.ArithmeticOperator.Nop);
 					}
 				}
 			});

@@ -26,11 +26,9 @@ namespace Jaldevex.ParentSelector
                     && 0 < pId
                     )
                 {
-                    var item = base.ListItem;
-                    var list = base.List;
                     // Same loop check as the picker control: the parent may not be the item itself
                     // or one of its descendants.
-                    if (ParentSelectorField.HasChildOrLookupToSelf(pId, item, (ParentSelectorField)base.Field, list))
+                    if (ParentSelectorField.HasChildOrLookupToSelf(pId, base.ListItem, (ParentSelectorField)base.Field, base.List))
                     {
                         base.ErrorMessage = Jaldevex_ParentSelector.txt_ValidateHierarchicalIntegrity_Message;
                         base.IsValid = false;

@@ -28,11 +28,9 @@ namespace Jaldevex.ParentSelector
                         // nothing to check.
                         if (null != value && 0 < value.LookupId)
                         {
-                            var item = base.ListItem;
-                            var list = base.List;
                             // Rejects a parent that is the item itself or one of its descendants,
                             // since either would form a loop in the tree.
-                            if (ParentSelectorField.HasChildOrLookupToSelf(value.LookupId, item, (ParentSelectorField)base.Field, list))
+                            if (ParentSelectorField.HasChildOrLookupToSelf(value.LookupId, base.ListItem, field, base.List))
                             {
                                 base.ErrorMessage = Jaldevex_ParentSelector.txt_ValidateHierarchicalIntegrity_Message;
                                 base.IsValid = false;
