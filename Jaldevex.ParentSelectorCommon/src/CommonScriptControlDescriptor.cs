@@ -27,7 +27,7 @@ namespace Jaldevex.ParentSelectorCommon
         /// <returns>
         /// Script repesentation.
         /// </returns>
-        public string GetScript()
+        public new string GetScript()
         {
             // Hides the base GetScript with a public method so callers outside the control can
             // take the script text; this hides rather than overrides, so a call through a
